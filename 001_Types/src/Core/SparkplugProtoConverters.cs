@@ -1,0 +1,451 @@
+using Google.Protobuf;
+using Google.Protobuf.Collections;
+using MQTTnet.Implementations;
+using Newtonsoft.Json;
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+
+namespace Core
+{
+    public static class SparkplugProtoConverters
+    {
+
+        /// <summary>
+        /// The Seq field is only written when addBdSequence is true. Otherwise it keeps its
+        /// protobuf default and is left out of the bytes.
+        /// </summary>
+        public static byte[] ConvertBirth(Types.SparkBirthPayload message, ulong birthSequence, bool addBdSequence)
+        {
+            Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
+            protoPayload.Timestamp = (ulong)message.timestamp;
+
+            foreach (Types.SparkPlugMetricClass metricClass in message.metrics)
+            {
+                Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
+
+                protoMetric = sparkPlugBaseMetric(metricClass.name, metricClass.datatype, metricClass.value);
+                protoPayload.Metrics.Add(protoMetric);
+            }
+            // The sequence is set after the metrics are added. Order does not affect the
+            // serialized field, so it can move without changing the output.
+            if (addBdSequence == true)
+            {
+                protoPayload.Seq = birthSequence;
+            }
+
+            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
+            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
+
+            return serializedProtoMsg;
+
+        }
+
+        public static byte[] ConvertDeathWill(long timestamp)
+        {
+            Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
+            protoPayload.Timestamp = (ulong)timestamp;
+            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
+            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
+            return serializedProtoMsg;
+        }
+
+        public static byte[] ConvertOfflineState()
+        {
+            Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
+            protoPayload.Timestamp = (ulong)Helper.GetEpochTimeMsec();
+
+            // An offline state is a payload with online=false plus the current time in epoch
+            // milliseconds, sent both as a double metric and as the payload timestamp.
+            protoPayload.Metrics.Add(sparkPlugBaseMetric("online", (int)Types.eSparkplugDataType.BOOLEAN, false));
+            protoPayload.Metrics.Add(sparkPlugBaseMetric("timestamp", (int)Types.eSparkplugDataType.DOUBLE, Helper.GetEpochTimeMsecAsDouble()));
+
+            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
+            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
+            return serializedProtoMsg;
+
+        }
+
+        /// <summary>
+        /// Unlike ConvertBirth, no payload timestamp or sequence is set here, so both are absent
+        /// from the data payload bytes.
+        /// </summary>
+        public static byte[] Convert(Types.SparkDataPayload message)
+        {
+            Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
+            foreach (Types.SparkPlugMetricClass metricClass in message.metrics)
+            {
+                Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
+                //read path is: Sparkplug.Protobuf.Payload.Metrics.type.type
+
+                Types.eSparkplugDataType intDataType = (Types.eSparkplugDataType)metricClass.datatype;
+                switch (intDataType)
+                {
+                    // PROPERTY_SET metrics go out as a TEMPLATE metric built from the key/value
+                    // set. When nothing can be built, the metric is dropped.
+                    case Types.eSparkplugDataType.PROPERTY_SET:
+                        {
+                            protoMetric = sparkPlugTemplateMetric(metricClass);
+                            if (protoMetric != null)
+                            {
+                                protoPayload.Metrics.Add(protoMetric);
+                            }
+                            break;
+                        }
+                    default:
+                        {
+                            try
+                            {
+                                Type valueType = metricClass.value.GetType();
+                                bool isList = (valueType != null) && (valueType == typeof(Types.SparkplugTemplateList));
+                                // A SparkplugTemplateList is flattened: each inner metric becomes
+                                // its own top-level metric, and the list's own name is not sent.
+                                if (isList)
+                                {
+
+                                    Types.SparkplugTemplateList sparkplugTemplateList = (Types.SparkplugTemplateList)metricClass.value;
+
+                                    foreach (Types.SparkPlugMetricClass sparkPlugMetricClass in sparkplugTemplateList.metrics)
+                                    {
+                                        protoMetric = ConvertToProtoMetric(sparkPlugMetricClass);
+                                        if (protoMetric != null)
+                                        {
+                                            protoPayload.Metrics.Add(protoMetric);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    protoMetric = ConvertToProtoMetric(metricClass);
+                                    if (protoMetric != null)
+                                    {
+                                        protoPayload.Metrics.Add(protoMetric);
+                                    }
+                                }
+                            }
+                            catch(Exception ex)
+                            {
+                                Debug.WriteLine("Metric: "+ metricClass.name+ " - " + ex.Message);
+                            }
+                            break;
+                        }
+                }
+            }
+            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
+            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
+            return serializedProtoMsg;
+        }
+
+        public static byte[] sparkPlugStateMetric(long timeStamp)
+        {
+            Sparkplug.Protobuf.Payload.Types.Metric metric = new Sparkplug.Protobuf.Payload.Types.Metric();
+            metric.Name = "state";
+            metric.Datatype = 12;//string
+            metric.StringValue = "ONLINE";
+            metric.Timestamp = (UInt64)timeStamp;
+
+            Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
+            protoPayload.Metrics.Add(metric);
+            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
+            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
+            return serializedProtoMsg;
+        }
+
+        public static Sparkplug.Protobuf.Payload ConvertIncommingPayload(byte[] payloadData)
+        {
+            Sparkplug.Protobuf.Payload reconstPayload = Sparkplug.Protobuf.Payload.Parser.ParseFrom(payloadData);
+            return reconstPayload;
+        }
+
+        /// <summary>
+        /// Maps an incoming proto metric back to a SparkPlugMetricClass. Signed and unsigned
+        /// 8/16/32-bit values all come back as UINT32 with the raw IntValue, and 64-bit values as
+        /// UINT64. Data types not listed return null.
+        /// </summary>
+        public static object sparkValue(Sparkplug.Protobuf.Payload.Types.Metric metric)
+        {
+            switch (metric.Datatype)
+            {
+                case 0://unknown
+                    {
+                        break;
+                    }
+                case 2://int16
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
+                    }
+                case 3://int32
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
+                    }
+                case 4://int64
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT64, metric.LongValue);
+                    }
+                case 5://byte
+                    {
+                        // Only the first byte of BytesValue is kept.
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT8, metric.BytesValue.ToByteArray()[0]);
+                    }
+                case 6:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
+                    }
+                case 7:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
+                    }
+                case 8:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT64, metric.LongValue);
+                    }
+                case 9:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.FLOAT, metric.FloatValue);
+                    }
+                case 10:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.DOUBLE, metric.DoubleValue);
+                    }
+                case 11:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.BOOLEAN, metric.BooleanValue);
+                    }
+                case 12:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.STRING, metric.StringValue);
+                    }
+                case 16:
+                    {
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.DATASET, metric.DatasetValue);
+                    }
+                case 19:
+                    {
+                        List<Types.SparkPlugMetricClass> myList = new List<Types.SparkPlugMetricClass>();
+                        foreach (Sparkplug.Protobuf.Payload.Types.Metric element in metric.TemplateValue.Metrics)
+                        {
+                            // Templates are converted recursively. The cast assumes nested members
+                            // are plain metrics, not further templates.
+                            myList.Add((Types.SparkPlugMetricClass)sparkValue(element));
+                        }
+                        Types.SparkplugTemplate myList2 = new Types.SparkplugTemplate(myList);
+                        return myList2;
+                    }
+            }
+            return null;
+        }
+
+        private static Sparkplug.Protobuf.Payload.Types.Metric sparkPlugTemplateMetric(Types.SparkPlugMetricClass sparkMetric)
+        {
+            Sparkplug.Protobuf.Payload.Types.Metric metric = new Sparkplug.Protobuf.Payload.Types.Metric();
+            metric.Name = sparkMetric.name;
+            metric.Datatype = (uint)Types.eSparkplugDataType.TEMPLATE;
+            Sparkplug.Protobuf.Payload.Types.Template template = new Sparkplug.Protobuf.Payload.Types.Template();
+            Types.SparkplugPropertySet sparkPlugTemplate = null;
+            // The value may be a ready SparkplugPropertySet or its JSON text; anything else is
+            // first turned into a string and parsed as JSON.
+            if (sparkMetric.value.GetType() == typeof(Types.SparkplugPropertySet))
+            {
+                sparkPlugTemplate = (Types.SparkplugPropertySet)sparkMetric.value;
+            }
+            else
+            {
+                sparkPlugTemplate = JsonConvert.DeserializeObject<Types.SparkplugPropertySet>(sparkMetric.value.ToString());
+            }
+
+            if (sparkPlugTemplate == null)
+            { return null; }
+
+            // keys and values are parallel lists matched by index, with values driving the count.
+            // For example, keys [a,b] and values [v1,v2] give the template members a=v1 and b=v2.
+            for (Int32 index = 0; index < sparkPlugTemplate.values.Count; index++)
+            {
+                template.Metrics.Add(sparkPlugBaseMetric(sparkPlugTemplate.keys[index], sparkPlugTemplate.values[index].type, sparkPlugTemplate.values[index].value));
+            }
+            metric.TemplateValue = template;
+            return metric;
+        }
+
+        public static Sparkplug.Protobuf.Payload.Types.Metric ConvertToProtoMetric(Types.SparkPlugMetricClass sparkMetric)
+        {
+            Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
+
+            protoMetric = sparkPlugBaseMetric(sparkMetric.name, sparkMetric.datatype, sparkMetric.value);
+            return protoMetric;
+        }
+
+        /// <summary>
+        /// Builds one proto metric from the wire type and a boxed value. Unlisted types yield a
+        /// metric with only the name set. Int16 is sent with the INT32 type code, and BYTE with the
+        /// UINT8 type code.
+        /// </summary>
+        internal static Sparkplug.Protobuf.Payload.Types.Metric sparkPlugBaseMetric(string name, int sparkDataTypeIntValue, object sparkDataValue)
+        {
+            Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
+            protoMetric.Name = name;
+            Types.eSparkplugDataType sparkDataType = (Types.eSparkplugDataType)sparkDataTypeIntValue;
+            switch (sparkDataType)
+            {
+                case Types.eSparkplugDataType.BYTE:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.UINT8;
+                        protoMetric.BytesValue = Google.Protobuf.ByteString.CopyFrom((byte)sparkDataValue);
+                        break;
+                    }
+                case Types.eSparkplugDataType.INT16:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.INT32;
+                        protoMetric.IntValue = 0;
+                        if (sparkDataValue != null)
+                        {
+                            UInt32 cubv = System.Convert.ToUInt32(sparkDataValue);
+                            protoMetric.IntValue = cubv;
+                        }
+                        break;
+                    }
+                case Types.eSparkplugDataType.INT32:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.INT32;
+                        protoMetric.IntValue = 0;
+                        if (sparkDataValue != null)
+                        {
+                            UInt32 cubv = System.Convert.ToUInt32(sparkDataValue);
+                            protoMetric.IntValue = cubv;
+                        }
+                        break;
+                    }
+                case Types.eSparkplugDataType.INT64:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.INT64;
+                        protoMetric.LongValue = 0;
+                        if (sparkDataValue != null)
+                        {
+                            UInt64 cubv = System.Convert.ToUInt64(sparkDataValue);
+                            protoMetric.LongValue = cubv;
+                        }
+                        break;
+                    }
+                case Types.eSparkplugDataType.UINT32:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.UINT32;
+
+                        protoMetric.IntValue = System.Convert.ToUInt32(sparkDataValue);
+                        break;
+                    }
+                case Types.eSparkplugDataType.UINT64:
+                    {
+                        // These direct casts are unboxing conversions: the boxed value must
+                        // already be exactly the target type, for example a boxed int will not
+                        // unbox as UInt64.
+                        protoMetric.LongValue = (UInt64)sparkDataValue;
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.UINT64;
+                        break;
+                    }
+                case Types.eSparkplugDataType.FLOAT:
+                    {
+                        protoMetric.FloatValue = (float)sparkDataValue;
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.FLOAT;
+                        break;
+                    }
+                case Types.eSparkplugDataType.DOUBLE:
+                    {
+                        protoMetric.DoubleValue = (double)sparkDataValue;
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.DOUBLE;
+                        break;
+                    }
+                case Types.eSparkplugDataType.BOOLEAN:
+                    {
+                        protoMetric.BooleanValue = (bool)sparkDataValue;
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.BOOLEAN;
+                        break;
+                    }
+                case Types.eSparkplugDataType.STRING:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.STRING;
+
+                        protoMetric.StringValue = string.Empty;
+                        if (sparkDataValue != null)
+                        {
+                            protoMetric.StringValue = sparkDataValue.ToString();
+                        }
+                        break;
+                    }
+                case Types.eSparkplugDataType.DATETIME:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.DATETIME;
+                        UInt64 cubv = 0;
+                        if (sparkDataValue != null)
+                        {
+                            try
+                            {
+                                DateTime offending = (System.DateTime)sparkDataValue;
+                                // SpecifyKind only relabels the value as UTC and does not shift
+                                // it, so a local time is sent as if it were already UTC. If the
+                                // cast fails, 0 is sent.
+                                DateTime utced = System.DateTime.SpecifyKind(offending, System.DateTimeKind.Utc);
+                                cubv = (UInt64)(new DateTimeOffset(utced)).ToUnixTimeMilliseconds();
+                            }
+                            catch (Exception ex)
+                            {
+                                System.Diagnostics.Debug.WriteLine("Tool timestamp error: " + ex.Message);
+                            }
+                        }
+                        protoMetric.LongValue = cubv;
+                        break;
+                    }
+                case Types.eSparkplugDataType.TEMPLATE:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.TEMPLATE;
+
+                        protoMetric.TemplateValue = new Sparkplug.Protobuf.Payload.Types.Template();
+                        Types.SparkplugTemplate st = (Types.SparkplugTemplate)sparkDataValue;
+
+                        foreach (Types.SparkPlugMetricClass element in st.metrics)
+                        {
+                            if (element != null)
+                            {
+                                protoMetric.TemplateValue.Metrics.Add(sparkPlugBaseMetric(element.name, element.datatype, element.value));
+                            }
+                        }
+                        break;
+                    }
+                case Types.eSparkplugDataType.STRING_ARRAY:
+                    {
+                        protoMetric.Datatype = (uint)Types.eSparkplugDataType.STRING_ARRAY;
+                        string[] strArray = new string[0];
+                        try
+                        {
+                            strArray = sparkDataValue as string[];
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Debug.WriteLine("Exception while casting StringArray. " + ex.Message);
+                            break;
+                        }
+                        if (strArray == null)
+                        {
+                            strArray = new string[0];
+                        }
+                        // Each string is terminated with a NUL, including the last one, then UTF-8
+                        // encoded. For example, ["a","b"] becomes "a\0b\0", which is 4 bytes, and
+                        // an empty array becomes "\0", which is 1 byte.
+                        String resString = String.Join("\0", strArray) + "\0";
+                        byte[] intermByteArray = System.Text.Encoding.UTF8.GetBytes(resString);
+                        Google.Protobuf.ByteString protoByteString = Google.Protobuf.ByteString.CopyFrom(intermByteArray);
+                        protoMetric.BytesValue = protoByteString;
+
+                        break;
+                    }
+                default:
+                    {
+                        break;
+                    }
+            }
+
+            return protoMetric;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Types
+{
+    /// <summary>
+    /// Supplies a Device on demand.
+    /// </summary>
+    public delegate Device dlg_ReturnDevice_ParamVoid();
+}

@@ -1,0 +1,11 @@
+namespace Types
+{
+    /// <summary>
+    /// Kind of device.
+    /// </summary>
+    public enum eDeviceType
+    {
+        Software,
+        MachineControlling,
+    }
+}

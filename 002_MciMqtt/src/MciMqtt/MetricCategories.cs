@@ -1,0 +1,7 @@
+namespace MciMqtt
+{
+    static class MetricCategories
+    {
+        public enum MetricType { Property, Command };
+    }
+}
