@@ -13,7 +13,7 @@ namespace Core
         /// <param name="_name">A display name for the preference.</param>
         /// <param name="_desc">A little description.</param>
         /// <param name="_visu">A visualization component type.</param>
-        public EntryAttitudes(string _id, string _group, string _name, string _desc, object _visu)
+        public EntryAttitudes(string _id, string _group, string _name, string _desc, object _visu = null)
         {
             this.id = _id;
             this.group = _group;

@@ -1,7 +1,7 @@
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Extensions.ManagedClient;
 using System;
+using System.Buffers;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Security;
@@ -10,7 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
-using SparkPreferences;
+using static Core.SparkPreferences;
 
 namespace Core
 {
@@ -268,7 +268,7 @@ namespace Core
         {
             if (this.commandsCallback != null)
             {
-                this.commandsCallback(arg.ApplicationMessage.Topic, arg.ApplicationMessage.PayloadSegment.ToArray());
+                this.commandsCallback(arg.ApplicationMessage.Topic, arg.ApplicationMessage.Payload.ToArray());
             }
             return Task.CompletedTask;
         }

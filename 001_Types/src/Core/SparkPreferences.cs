@@ -337,12 +337,18 @@ namespace Core
         public OptionClass Options { get; set; } = new OptionClass();
 
         /// <summary>
-        /// Devices selected for analysis. There are no getter or setter pairs here; the list is
-        /// read and written directly.
+        /// Devices selected for analysis. The list has a getter for the editor and no setter; it
+        /// is written directly.
         /// </summary>
         public class DeviceSelectorClass
         {
             public List<String> UsedDevices { get; set; } = new List<String>();
+
+            public Object getUsedDevices(out string type)
+            {
+                type = "StringArray";
+                return UsedDevices;
+            }
 
             public String FormatPreferencesforLog()
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Types;
 using System.Diagnostics;
 using Core;
-using static Types.CommonKeywords;
 using static Types.Constants_Enums;
 
 namespace Core
@@ -127,7 +126,7 @@ namespace Core
             PreferencesInterfaceObject["NumShownDebugLines"].initGetCallback(preferences.Options.getNumShownDebugLines);
             PreferencesInterfaceObject["MaxArchivedFiles"].initGetCallback(preferences.Logger.getMaxArchivedFiles);
             PreferencesInterfaceObject["ArchiveAboveSizeMB"].initGetCallback(preferences.Logger.getMaxAboveSizeMB);
-            PreferencesInterfaceObject["UsedDevices"].initGetCallback(preferences.Options.getUsedDevices);
+            PreferencesInterfaceObject["UsedDevices"].initGetCallback(preferences.DevicePreferences.getUsedDevices);
             PreferencesInterfaceObject["Analysistype"].initGetCallback(preferences.Dimentions.getAnalysisType);
             PreferencesInterfaceObject["NumberOfDecimals"].initGetCallback(preferences.Dimentions.getNumberOfDecimals);
             //MqttSetup

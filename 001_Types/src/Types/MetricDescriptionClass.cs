@@ -35,4 +35,19 @@ namespace Types
             description = desc;
         }
     }
+
+    /// <summary>
+    /// Pairs a property metric with its description; the constructor arguments go straight to
+    /// MetricClassAppProperty.
+    /// </summary>
+    public class AppPropertyMetricDescriptionClass
+    {
+        public MetricDescriptionClass description;
+        public MetricClassAppProperty metricClass;
+        public AppPropertyMetricDescriptionClass(string _name, int _dataType, Object _objvalue, Types.Constants_Enums.eLicense _licenseLevel, dlg_Object_Object_callBackFunction _callback, MetricDescriptionClass desc)
+        {
+            metricClass = new MetricClassAppProperty(_name, _dataType, _objvalue, _licenseLevel, _callback);
+            description = desc;
+        }
+    }
 }

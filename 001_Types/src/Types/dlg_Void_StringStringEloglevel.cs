@@ -1,5 +1,5 @@
 using System;
-using Types.Constants_Enums;
+using static Types.Constants_Enums;
 
 namespace Types
 {

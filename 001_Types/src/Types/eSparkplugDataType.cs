@@ -13,6 +13,7 @@ namespace Types
     INT32 = 3,    
     INT64 = 4,    
     BYTE = 5,    
+    UINT8 = 5,
     UINT16 = 6,    
     UINT32 = 7,    
     UINT64 = 8,    

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Types;
-using Types.Constants_Enums;
+using static Types.Constants_Enums;
 
 namespace Utilities
 {

@@ -1,4 +1,4 @@
-using Core.SparkPreferences;
+using static Core.SparkPreferences;
 using System;
 using System.Threading.Tasks;
 using Types;

@@ -1,4 +1,4 @@
-using Core.SparkPreferences;
+using static Core.SparkPreferences;
 using Sparkplug;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Core;
 using garrolor.mci.opc.server.mqtt;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Exceptions;
 using MQTTnet.Extensions.ManagedClient;
 using MQTTnet.PacketDispatcher;
@@ -70,7 +69,7 @@ namespace MciMqtt
                 {
                     break;
                 }
-                string JSON = Encoding.UTF8.GetString(nextMessage.PayloadSegment.Array);
+                string JSON = Encoding.UTF8.GetString(nextMessage.Payload);
                 JToken payload = JsonConvert.DeserializeObject<JToken>(JSON);
 
                 if(payload["metrics"].Count() == 1)

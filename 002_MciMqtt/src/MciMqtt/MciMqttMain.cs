@@ -31,7 +31,7 @@ namespace MciMqtt
             {
                 PreferencesManager prefManager = new PreferencesManager(sparkCommonApplicationData);
                 string msg = string.Empty;
-                prefs = prefManager.ReadPreferences(ref msg);
+                prefs = prefManager.ReadPreferences(out msg);
 
                 prefs.CommonDataPath = sparkCommonApplicationData;
                 log.Add(msg);

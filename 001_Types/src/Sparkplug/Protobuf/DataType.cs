@@ -1,4 +1,6 @@
 namespace Sparkplug.Protobuf {
+  public sealed partial class Payload {
+  public static partial class Types {
 
   /// <summary>
   /// Numeric values are the wire codes and must not change; 15, 16, 17, 20 and 21 sit between the
@@ -49,6 +51,8 @@ namespace Sparkplug.Protobuf {
     [global::Google.Protobuf.Reflection.OriginalName("BooleanArray")] BooleanArray = 32,
     [global::Google.Protobuf.Reflection.OriginalName("StringArray")] StringArray = 33,
     [global::Google.Protobuf.Reflection.OriginalName("DateTimeArray")] DateTimeArray = 34,
+  }
+  }
   }
 
 }
