@@ -27,9 +27,9 @@ namespace Garrolor.MCI
             */
 
             string deviceTopicName = topic.Split('/').Last();
-            // An NBIRTH topic names the node itself, so all node-level metrics are grouped under
-            // the fixed key "Node" rather than the last topic segment.
-            if(topic.Contains("NBIRTH"))
+            // NBIRTH and NDATA topics name the node itself, so all node-level metrics are grouped
+            // under the fixed key "Node" rather than the last topic segment.
+            if(topic.Contains("NBIRTH") || topic.Contains("NDATA"))
             {
                 deviceTopicName = "Node";
             }
@@ -39,11 +39,11 @@ namespace Garrolor.MCI
             if (topic.Contains("BIRTH"))
             {
                 DBIRTHJsonString = payload;
-                // A repeated birth for the same device reuses its dictionary, but adding a metric
-                // name already stored throws, because Dictionary.Add rejects duplicate keys.
-                if (!BIRTHMetricsJObject.ContainsKey(deviceTopicName)) 
+                // Stored where MciMqtt reads them to send commands. A repeated birth for the same
+                // device reuses its dictionary and replaces the metrics it stored before.
+                if (!MciMqtt.MciMqtt.BIRTHMetricsJObject.ContainsKey(deviceTopicName)) 
                 {
-                    BIRTHMetricsJObject.Add(deviceTopicName, new Dictionary<string, JToken>());
+                    MciMqtt.MciMqtt.BIRTHMetricsJObject.Add(deviceTopicName, new Dictionary<string, JToken>());
                 }
                 var opcMetric = new MciOpcMetrics()
                 {
@@ -58,7 +58,7 @@ namespace Garrolor.MCI
                     var metricName = metric["name"].ToString();
                     // Every metric is recorded here, including the ones skipped below that are
                     // neither properties nor commands.
-                    BIRTHMetricsJObject[deviceTopicName].Add(metricName, metric);
+                    MciMqtt.MciMqtt.BIRTHMetricsJObject[deviceTopicName][metricName] = metric;
 
                     // The category is reset for each metric, so one MciOpcMetrics can collect both
                     // property and command values, and it keeps the category of the last one
@@ -87,7 +87,7 @@ namespace Garrolor.MCI
 
                     // Template metrics become their own node with one child value per inner
                     // metric, instead of being added to the shared opcMetric.
-                    if (dataType == (int)MciDataType.MciTemplate)
+                    if (dataType == (int)MCIDataType.MciTemplate)
                     {
                         var opcTemplateMetric = new MciOpcTemplateMetric()
                         {
@@ -131,11 +131,11 @@ namespace Garrolor.MCI
                             // The key is "<device>.<node name>" and keeps the full metric name, so
                             // a command written to the node can be sent back under its original
                             // name.
-                            commands.Add(deviceTopicName + "." + opcValue.Name, new MciCommand
+                            MciMqtt.MciMqtt.commands[deviceTopicName + "." + opcValue.Name] = new MciCommand
                             {
                                 name = metricName,
                                 datatype = dataType
-                            });
+                            };
                         }
                     }
                 }
@@ -167,7 +167,7 @@ namespace Garrolor.MCI
                         var propertyMetricName = splitName[1];
                         int dataType = int.Parse(metric["datatype"].ToString());
                         var val = metric["value"];
-                        if (dataType == (int)MciDataType.MciTemplate)
+                        if (dataType == (int)MCIDataType.MciTemplate)
                         {
                             var x = val["metrics"];
                             foreach (var templateMetric in x)

@@ -114,7 +114,8 @@ namespace Garrolor.MCI
             }
             m_blocks = new Dictionary<NodeId, BlockState>();
             /*----MCI MQTT START-----*/
-            MciMqtt.MciMqttMain.Initialize(this);
+            ConvertMciMetricsToOpcNodes.nodeManager = this;
+            MciMqtt.MciMqttMain.Initialize(ConvertMciMetricsToOpcNodes.CreateNodes);
         }
 
         /// <summary>
@@ -574,7 +575,15 @@ namespace Garrolor.MCI
                 {
                     tNode = (Opc.Ua.BaseObjectState)tNode.Parent;
                 }
-                MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, metricName, command);
+                // A simple command's method sends its one argument, as a write to its property does.
+                if (mciCommandToOpcNode.TryGetValue(tNode.BrowseName.Name + "." + metricName, out PropertyState simpleCommand))
+                {
+                    runSimpleCommand(context, simpleCommand, inputArguments[0]);
+                }
+                else
+                {
+                    MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, metricName, command, MciOpcConverters.ConvertDataValue);
+                }
             }
             // Good is returned even when the method has no parent and nothing is sent.
             return ServiceResult.Good;
@@ -908,7 +917,7 @@ namespace Garrolor.MCI
         private ServiceResult OnWritePropertyTagValueSimple(ISystemContext context, NodeState node, NumericRange indexRange, QualifiedName dataEncoding, ref object value, ref StatusCode statusCode, ref DateTime timestamp)
         {
             Debug.WriteLine(String.Format("{0} = {1}", node.BrowseName, value));
-            runSimpleCommand(context, node);
+            runSimpleCommand(context, node, value);
             return ServiceResult.Good;
         }
         private ServiceResult OnWritePropertyTagValue(
@@ -941,10 +950,11 @@ namespace Garrolor.MCI
                 
         }
         /// <summary>
-        /// Sends one simple command for a writable command property. The target device is found by
-        /// walking up to the child of the "MCI" root.
+        /// Sends one simple command for a writable command property, carrying the value being
+        /// written, which the node does not hold yet. The target device is found by walking up to
+        /// the child of the "MCI" root.
         /// </summary>
-        private void runSimpleCommand(ISystemContext context, NodeState node)
+        private void runSimpleCommand(ISystemContext context, NodeState node, object value)
         {         
             Opc.Ua.PropertyState currentPropertyNode = (PropertyState)node;
             Opc.Ua.NodeState tNode = currentPropertyNode.Parent;
@@ -955,7 +965,7 @@ namespace Garrolor.MCI
                 templateParent = (Opc.Ua.BaseObjectState)templateParent.Parent;
             }
             // The cast needs a numeric data type identifier on the node.
-            MciMqtt.MciMqtt.SendSimpleCommand(templateParent.BrowseName.Name, currentPropertyNode.BrowseName.Name, (uint)currentPropertyNode.DataType.Identifier, (object)currentPropertyNode.Value);
+            MciMqtt.MciMqtt.SendSimpleCommand(templateParent.BrowseName.Name, currentPropertyNode.BrowseName.Name, (uint)currentPropertyNode.DataType.Identifier, value);
         }
         /// <summary>
         /// Builds one template command from the current values of every sibling of the Run_ flag,
@@ -994,7 +1004,7 @@ namespace Garrolor.MCI
                     tNode = (Opc.Ua.BaseObjectState)tNode.Parent;
                 }
                 // The template name is the parent of the Run_ flag, not the Commands folder.
-                MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, currentPropertyNode.Parent.BrowseName.Name, command);
+                MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, currentPropertyNode.Parent.BrowseName.Name, command, MciOpcConverters.ConvertDataValue);
             }
         }
 
@@ -1122,7 +1132,9 @@ namespace Garrolor.MCI
             }
             #endregion
             
-            if (mciOpcMetrics.TypeOfMetric == MetricCategories.MetricType.Command)
+            // A repeated birth keeps the Run_ flag and the method made by the first one.
+            bool newCommand = mciOpcMetrics.TypeOfMetric == MetricCategories.MetricType.Command && !mciTemplateMetricToOpcNode.ContainsKey(mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name + ".RunCommand");
+            if (newCommand)
             {
                 PropertyState runState = new PropertyState(templateNode);
                 string commandName = "RunCommand";
@@ -1151,7 +1163,7 @@ namespace Garrolor.MCI
                 //Set the case to run the command
                 runState.OnWriteValue = OnWritePropertyTagValue;
             }
-            if (mciOpcMetrics.TypeOfMetric == MetricCategories.MetricType.Command)
+            if (newCommand)
             {
                 // The method goes on the device's Commands folder, not on the template node. Its
                 // arguments are only the child metrics created in this call.

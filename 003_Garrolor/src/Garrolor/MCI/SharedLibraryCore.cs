@@ -257,6 +257,7 @@ namespace Garrolor.MCI
     #endregion
 
     #region DataType Identifiers
+    #if (!OPCUA_EXCLUDE_DataTypeIds)
 
     /// <summary>
     /// A class that declares constants for all DataTypes in the Model Design.
@@ -271,6 +272,7 @@ namespace Garrolor.MCI
         public static readonly ExpandedNodeId ControllerDataType = new ExpandedNodeId(1, "http://opcfoundation.org/Garrolor/MCI");
 
     }
+    #endif
     #endregion
 
 }

@@ -8,7 +8,6 @@ using MQTTnet.Packets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
-using System.Net.Configuration;
 using System.Security.Cryptography.X509Certificates;
 using static Garrolor.MCI.MetricCategories;
 using garrolor.mci.opc.server.mqtt;
@@ -22,6 +21,17 @@ namespace Garrolor.MCI
 	public delegate void TagsChangedEventHandler(IList<UnderlyingSystemTag> tags);
 
 	#endregion
+
+	/// <summary>
+	/// One named value of a block in the underlying system.
+	/// </summary>
+	public class UnderlyingSystemTag
+	{
+		public string Name { get; set; }
+
+		public object Value { get; set; }
+	}
+
 	internal static class MetricCategories
 	{
 		public enum MetricType
