@@ -14,6 +14,7 @@ namespace MCI.Tests
         private const string End = "end-of-request";
         private readonly BlockingCollection<string> input = new BlockingCollection<string>();
         private readonly StringWriter output = new StringWriter();
+        private readonly TextWriter synchronizedOutput;
         private readonly TextReader oldIn = Console.In;
         private readonly TextWriter oldOut = Console.Out;
         private readonly Thread thread;
@@ -21,7 +22,8 @@ namespace MCI.Tests
         public ServerRun()
         {
             Console.SetIn(new LineFeed(input));
-            Console.SetOut(TextWriter.Synchronized(output));
+            synchronizedOutput = TextWriter.Synchronized(output);
+            Console.SetOut(synchronizedOutput);
             thread = new Thread(() => MciOpcServerCore.Program.Main());
             thread.Start();
             Send("");
@@ -32,12 +34,20 @@ namespace MCI.Tests
         /// </summary>
         public string Send(string line)
         {
-            int start = output.ToString().Length;
+            int start = Printed().Length;
             input.Add(line);
             input.Add(End);
-            SpinWait.SpinUntil(() => output.ToString().IndexOf(End, start) >= 0, 10000);
-            string printed = output.ToString().Substring(start);
+            SpinWait.SpinUntil(() => Printed().IndexOf(End, start) >= 0, 10000);
+            string printed = Printed().Substring(start);
             return printed.Substring(0, Math.Max(0, printed.IndexOf("error: unknown request " + End)));
+        }
+
+        private string Printed()
+        {
+            lock (synchronizedOutput)
+            {
+                return output.ToString();
+            }
         }
 
         /// <summary>
