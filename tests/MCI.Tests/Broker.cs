@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,8 +16,8 @@ using MQTTnet.Server;
 namespace MCI.Tests
 {
     /// <summary>
-    /// In-process MQTTnet broker on 127.0.0.1 with a free port, and a client that records every
-    /// message published on it.
+    /// In-process MQTTnet broker on 127.0.0.1 with a free port, plain or over TLS with a
+    /// self-signed certificate, and a client that records every message published on it.
     /// </summary>
     public sealed class Broker : IDisposable
     {
@@ -24,13 +26,29 @@ namespace MCI.Tests
         public ConcurrentQueue<(string Topic, string Payload)> Received = new ConcurrentQueue<(string, string)>();
         private readonly IMqttClient watcher;
 
-        public Broker()
+        public Broker(bool tls = false)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint().WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(Port).Build());
+            MqttServerOptionsBuilder options = new MqttServerOptionsBuilder();
+            MqttClientOptionsBuilder watcherOptions = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", Port);
+            if (tls)
+            {
+                using (RSA key = RSA.Create(2048))
+                {
+                    X509Certificate2 certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                    options.WithoutDefaultEndpoint().WithEncryptedEndpoint().WithEncryptedEndpointBoundIPAddress(IPAddress.Loopback).WithEncryptedEndpointPort(Port)
+                        .WithEncryptionCertificate(X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null));
+                }
+                watcherOptions.WithTlsOptions(o => o.UseTls().WithCertificateValidationHandler(_ => true));
+            }
+            else
+            {
+                options.WithDefaultEndpoint().WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(Port);
+            }
+            Server = new MqttServerFactory().CreateMqttServer(options.Build());
             Server.StartAsync().Wait();
             watcher = new MqttClientFactory().CreateMqttClient();
             watcher.ApplicationMessageReceivedAsync += e =>
@@ -38,7 +56,7 @@ namespace MCI.Tests
                 Received.Enqueue((e.ApplicationMessage.Topic, Encoding.UTF8.GetString(e.ApplicationMessage.Payload)));
                 return Task.CompletedTask;
             };
-            watcher.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", Port).Build()).Wait();
+            watcher.ConnectAsync(watcherOptions.Build()).Wait();
             watcher.SubscribeAsync("#").Wait();
         }
 

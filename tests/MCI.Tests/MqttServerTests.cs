@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,16 +15,22 @@ namespace MCI.Tests
     /// </summary>
     public sealed class MqttServerFixture : IDisposable
     {
-        private readonly string nodeJson = Path.Combine(ServerTests.DataFolder, "Node.json");
+        private readonly Action restoreNodeJson;
         public Broker Broker { get; } = new Broker();
         public ServerRun Server { get; }
 
         public MqttServerFixture()
         {
-            Directory.CreateDirectory(ServerTests.DataFolder);
-            File.WriteAllText(nodeJson, "{\"MqttSetup\":{\"Broker\":\"127.0.0.1\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\"}}");
+            restoreNodeJson = ServerTests.Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"127.0.0.1\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\"}}");
+            int subscribed = 0;
+            Broker.Server.InterceptingSubscriptionAsync += e =>
+            {
+                Interlocked.Increment(ref subscribed);
+                return Task.CompletedTask;
+            };
             Server = new ServerRun();
-            Assert.True(Broker.Until(() => Broker.Server.GetClientsAsync().Result.Count == 2));
+            Assert.True(Broker.Until(() => subscribed == 4));
+            Thread.Sleep(100);
         }
 
         public void Dispose()
@@ -36,7 +44,7 @@ namespace MCI.Tests
             finally
             {
                 Server.Dispose();
-                File.Delete(nodeJson);
+                restoreNodeJson();
                 Broker.Dispose();
             }
         }

@@ -8,6 +8,28 @@ namespace MCI.Tests
     {
         public static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Garrolor", "Metrology Communication Interface");
 
+        /// <summary>
+        /// Writes a settings file for a test; the returned action puts back what was there.
+        /// </summary>
+        public static Action Place(string relativePath, string content)
+        {
+            string path = Path.Combine(DataFolder, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string before = File.Exists(path) ? File.ReadAllText(path) : null;
+            File.WriteAllText(path, content);
+            return () =>
+            {
+                if (before == null)
+                {
+                    File.Delete(path);
+                }
+                else
+                {
+                    File.WriteAllText(path, before);
+                }
+            };
+        }
+
         [Fact]
         public void StartServesTheExampleAddressSpace()
         {
@@ -41,10 +63,8 @@ namespace MCI.Tests
         [Fact]
         public void SavedDevicesAppearAtTheStart()
         {
-            string opc = Path.Combine(DataFolder, "opc");
-            Directory.CreateDirectory(opc);
-            File.WriteAllText(Path.Combine(opc, "MciOpcServerDeviceConfig.json"), "{\"name\": \"Saved\"}");
-            File.WriteAllText(Path.Combine(opc, "MciOpcServerDbirthConfig.json"), "{\"metrics\":[" +
+            Action restoreDevice = Place(Path.Combine("opc", "MciOpcServerDeviceConfig.json"), "{\"name\": \"Saved\"}");
+            Action restoreBirth = Place(Path.Combine("opc", "MciOpcServerDbirthConfig.json"), "{\"metrics\":[" +
                 "{\"name\":\"Prop/Temperature\",\"datatype\":10,\"value\":21.5}," +
                 "{\"name\":\"DCon/Move\",\"datatype\":3,\"value\":0}," +
                 "{\"name\":\"Prop/Position\",\"datatype\":19,\"value\":{\"metrics\":[{\"name\":\"X\",\"datatype\":10,\"value\":1.5}]}}," +
@@ -63,7 +83,8 @@ namespace MCI.Tests
             }
             finally
             {
-                Directory.Delete(opc, true);
+                restoreDevice();
+                restoreBirth();
             }
         }
     }

@@ -26,6 +26,12 @@ namespace MCI.Tests
                     }
                     return System.Threading.Tasks.Task.CompletedTask;
                 };
+                int subscribed = 0;
+                broker.Server.InterceptingSubscriptionAsync += e =>
+                {
+                    subscribed++;
+                    return System.Threading.Tasks.Task.CompletedTask;
+                };
                 SparkPreferences preferences = new SparkPreferences();
                 preferences.MqttSetup.Broker = "127.0.0.1";
                 preferences.MqttSetup.Port = broker.Port;
@@ -45,7 +51,8 @@ namespace MCI.Tests
                 transport.setDeathTopic("LanreFen1.0/G/NDEATH/M");
                 transport.Connect(preferences.MqttSetup, 1234).Wait();
 
-                Assert.True(Broker.Until(() => transport.IsConnected));
+                Assert.True(Broker.Until(() => transport.IsConnected && subscribed == 1));
+                System.Threading.Thread.Sleep(100);
                 Assert.Matches("^cmmnode-M-[0-9]+$", clients.Last());
 
                 broker.Publish("LanreFen1.0/G/DCMD/M/FakedDevice", "{\"metrics\":[{\"name\":\"OnString\",\"datatype\":12,\"value\":\"hi\"}]}");
@@ -63,6 +70,33 @@ namespace MCI.Tests
 
                 MqttRepresentive.mqttClient.StopAsync(false).Wait();
                 Assert.Equal("{\"timestamp\":1234}", broker.WaitFor("LanreFen1.0/G/NDEATH/M").Single());
+            }
+        }
+
+        [Fact]
+        public void MqttRepresentiveConnectsOverTlsOnlyWhenTheCertificateIsAllowed()
+        {
+            using (Broker broker = new Broker(tls: true))
+            {
+                SparkPreferences preferences = new SparkPreferences();
+                preferences.MqttSetup.Broker = "127.0.0.1";
+                preferences.MqttSetup.Port = broker.Port;
+                preferences.MqttSetup.UseTLS = true;
+                List<string> messages = new List<string>();
+
+                MqttRepresentive refused = new MqttRepresentive();
+                refused.OnMessageFromRepresentiveLayer = (sender, message, level) => messages.Add(message);
+                refused.Connect(preferences.MqttSetup, 1).Wait();
+                Assert.True(Broker.Until(() => messages.Any(m => m.StartsWith("Connection Failed"))));
+                Assert.False(refused.IsConnected);
+                MqttRepresentive.mqttClient.StopAsync().Wait();
+
+                preferences.MqttSetup.AllowUntrustedCertificates = true;
+                MqttRepresentive allowed = new MqttRepresentive();
+                allowed.OnMessageFromRepresentiveLayer = (sender, message, level) => { };
+                allowed.Connect(preferences.MqttSetup, 1).Wait();
+                Assert.True(Broker.Until(() => allowed.IsConnected));
+                MqttRepresentive.mqttClient.StopAsync().Wait();
             }
         }
 
