@@ -15,22 +15,6 @@ namespace MciOpcServerCore
     /// </summary>
     public static class Program
     {
-        private static readonly Dictionary<uint, TypeCode> typeCodes = new Dictionary<uint, TypeCode>
-        {
-            { DataTypes.Boolean, TypeCode.Boolean },
-            { DataTypes.SByte, TypeCode.SByte },
-            { DataTypes.Byte, TypeCode.Byte },
-            { DataTypes.Int16, TypeCode.Int16 },
-            { DataTypes.UInt16, TypeCode.UInt16 },
-            { DataTypes.Int32, TypeCode.Int32 },
-            { DataTypes.UInt32, TypeCode.UInt32 },
-            { DataTypes.Int64, TypeCode.Int64 },
-            { DataTypes.UInt64, TypeCode.UInt64 },
-            { DataTypes.Float, TypeCode.Single },
-            { DataTypes.Double, TypeCode.Double },
-            { DataTypes.DateTime, TypeCode.DateTime }
-        };
-
         public static void Main()
         {
             MciOpcNodeManager nodeManager = new MciOpcNodeManager(new ServerInternalData(), new ApplicationConfiguration());
@@ -118,15 +102,12 @@ namespace MciOpcServerCore
         }
 
         /// <summary>
-        /// The text as the value of the given OPC UA data type; other types take the text itself.
+        /// The text as the value of the given OPC UA data type, converted as the node manager
+        /// converts MQTT values.
         /// </summary>
         private static object Parse(string text, NodeId dataType)
         {
-            if (dataType?.Identifier is uint type && typeCodes.TryGetValue(type, out TypeCode code))
-            {
-                return Convert.ChangeType(text, code, CultureInfo.InvariantCulture);
-            }
-            return text;
+            return dataType?.Identifier is uint type ? MciOpcConverters.ConvertDataValue(text, type, -1) : text;
         }
 
         private static void Browse(MciOpcNodeManager nodeManager, NodeState node, int depth)
