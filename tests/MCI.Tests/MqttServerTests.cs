@@ -9,19 +9,23 @@ using Xunit;
 namespace MCI.Tests
 {
     /// <summary>
-    /// The MCI OPC server started with a Node.json that points at an in-process broker. MciMqtt
-    /// is static and starts once a process, so one server serves the whole class; quitting it is
-    /// checked when the class is done.
+    /// The MCI OPC server started with a saved device and a Node.json that points at an in-process
+    /// broker. MciMqtt is static and starts once a process, so one server serves the whole class;
+    /// quitting it is checked when the class is done.
     /// </summary>
     public sealed class MqttServerFixture : IDisposable
     {
         private readonly Action restoreNodeJson;
+        private readonly Action restoreDevice;
+        private readonly Action restoreBirth;
         public Broker Broker { get; } = new Broker();
         public ServerRun Server { get; }
 
         public MqttServerFixture()
         {
             restoreNodeJson = ServerTests.Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"127.0.0.1\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\"}}");
+            restoreDevice = ServerTests.Place(Path.Combine("opc", "MciOpcServerDeviceConfig.json"), "{\"name\":\"Gauge\"}");
+            restoreBirth = ServerTests.Place(Path.Combine("opc", "MciOpcServerDbirthConfig.json"), "{\"metrics\":[{\"name\":\"DCon/Zero\",\"datatype\":11,\"value\":false}]}");
             int subscribed = 0;
             Broker.Server.InterceptingSubscriptionAsync += e =>
             {
@@ -45,6 +49,8 @@ namespace MCI.Tests
             {
                 Server.Dispose();
                 restoreNodeJson();
+                restoreDevice();
+                restoreBirth();
                 Broker.Dispose();
             }
         }
@@ -143,6 +149,10 @@ namespace MCI.Tests
 
             MciMqtt.MciMqtt.SendCommand("Cmm", "Feed", 11);
             Assert.Equal(11, (int)LastCommand(device, sent + 5)["value"]);
+
+            // A saved device's commands are sent before any live birth of it.
+            Assert.Equal("Good\n", fixture.Server.Send("write Zero true"));
+            Assert.Equal(JToken.Parse("{\"name\":\"DCon/Zero\",\"datatype\":11,\"value\":true}"), LastCommand("LanreFen1.0/G/DCMD/M/Gauge", 1), JToken.EqualityComparer);
         }
     }
 }

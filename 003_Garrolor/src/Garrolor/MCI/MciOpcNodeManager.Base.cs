@@ -296,10 +296,14 @@ namespace Garrolor.MCI
                     mciOpcMetricsMasterList.DeviceName = tempJsonDeviceName;
                     mciOpcMetricsMasterList.TypeOfMetric = MetricCategories.MetricType.Property;
                     mciOpcMetricsMasterList.Metrics = new List<MciOpcMetric>();
+                    // Stored where MciMqtt reads them to send commands, as a live birth stores
+                    // them; a later live birth of the device replaces them.
+                    MciMqtt.MciMqtt.BIRTHMetricsJObject[tempJsonDeviceName] = new Dictionary<string, JToken>();
 
                     foreach (JToken tempMetric in tempDbirthJson["metrics"])
                     {
                         string metricName = tempMetric["name"].ToString();
+                        MciMqtt.MciMqtt.BIRTHMetricsJObject[tempJsonDeviceName][metricName] = tempMetric;
                         // Metrics are sorted by substring. "Prop" wins over "NCon" or "DCon", and
                         // a name with none of them is skipped.
                         if (metricName.Contains("Prop"))
