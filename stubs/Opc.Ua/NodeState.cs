@@ -198,15 +198,21 @@ namespace Opc.Ua
         public NodeValueSimpleEventHandler OnSimpleWriteValue;
 
         /// <summary>
-        /// Refused unless both access levels allow writing. OnWriteValue, then OnSimpleWriteValue,
-        /// see the new value first; it is stored only when they return Good. An exception in a
-        /// handler comes back as a bad result and the value stays.
+        /// Refused unless both access levels allow writing, and refused as a type mismatch when
+        /// an array is written to a Scalar variable or a scalar to a variable of ValueRank 1 or
+        /// more. OnWriteValue, then OnSimpleWriteValue, see the new value first; it is stored only
+        /// when they return Good. An exception in a handler comes back as a bad result and the
+        /// value stays.
         /// </summary>
         public ServiceResult WriteValue(ISystemContext context, object newValue)
         {
             if ((AccessLevel & UserAccessLevel & AccessLevels.CurrentWrite) == 0)
             {
                 return StatusCodes.BadNotWritable;
+            }
+            if ((ValueRank == ValueRanks.Scalar && newValue is Array) || (ValueRank >= ValueRanks.OneDimension && !(newValue is Array)))
+            {
+                return StatusCodes.BadTypeMismatch;
             }
             try
             {

@@ -50,7 +50,12 @@ namespace MCI.Tests
                 Assert.Equal("BadArgumentsMissing\n", server.Send("call 3 5"));
                 Assert.StartsWith("error: ", server.Send("call 3 -1 2"));
                 Assert.Equal("MethodState [2] = 5\n", server.Send("read 2"));
+                Assert.Equal("Good: 6, 8\n", server.Send("call ExampleMethod2 6 8"));
+                Assert.Equal("MethodState [2] = 6\n", server.Send("read 2"));
 
+                Assert.Equal("BadTypeMismatch\n", server.Send("write ExampleArray 1.5"));
+                Assert.Equal("Good\n", server.Send("write ExampleArray [[1.5,2.5],[3.5,4.5]]"));
+                Assert.StartsWith("ExampleArray [ExampleArray] = [[1.5, 2.5], [3.5, 4.5]]", server.Send("read ExampleArray"));
                 Assert.Equal("Good\n", server.Send("write Echo hello"));
                 Assert.Equal("Echo [Echo] = \"hello\"\n", server.Send("read Echo"));
                 Assert.Equal("BadNotWritable\n", server.Send("write 2 9"));
@@ -79,6 +84,7 @@ namespace MCI.Tests
                     Assert.Contains("      Move [Move] = 0\n      Move_Method [Move_Method] (method)\n        InputArguments [Move_MethodArgs] = [Move_arg]\n", browse);
                     Assert.Equal("BadNotWritable\n", server.Send("write Temperature 3"));
                     Assert.Equal("Good\n", server.Send("write TargetX 3"));
+                    Assert.Equal("BadTypeMismatch\n", server.Send("write TargetX [4]"));
                 }
             }
             finally

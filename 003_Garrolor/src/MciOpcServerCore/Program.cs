@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Garrolor.MCI;
+using Newtonsoft.Json.Linq;
 using Opc.Ua;
 using Opc.Ua.Server;
 
@@ -103,11 +104,13 @@ namespace MciOpcServerCore
 
         /// <summary>
         /// The text as the value of the given OPC UA data type, converted as the node manager
-        /// converts MQTT values.
+        /// converts MQTT values; text in JSON array form, such as [[1.5,2.5],[3.5,4.5]], is read
+        /// as JSON.
         /// </summary>
         private static object Parse(string text, NodeId dataType)
         {
-            return dataType?.Identifier is uint type ? MciOpcConverters.ConvertDataValue(text, type, -1) : text;
+            object value = text.StartsWith("[") ? JToken.Parse(text) : text;
+            return dataType?.Identifier is uint type ? MciOpcConverters.ConvertDataValue(value, type, -1) : value;
         }
 
         private static void Browse(MciOpcNodeManager nodeManager, NodeState node, int depth)

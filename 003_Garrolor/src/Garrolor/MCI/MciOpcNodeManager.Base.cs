@@ -469,8 +469,22 @@ namespace Garrolor.MCI
                     new Argument() { Name = "B", Description = "B", DataType = DataTypeIds.UInt32, ValueRank = ValueRanks.Scalar }
                 };
 
+            start.OutputArguments = new PropertyState<Argument[]>(start);
+            start.OutputArguments.NodeId = new NodeId("ExampleMethod2_outargs", NamespaceIndex);
+            start.OutputArguments.BrowseName = Opc.Ua.BrowseNames.OutputArguments;
+            start.OutputArguments.DisplayName = start.OutputArguments.BrowseName.Name;
+            start.OutputArguments.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
+            start.OutputArguments.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
+            start.OutputArguments.DataType = DataTypeIds.Argument;
+            start.OutputArguments.ValueRank = ValueRanks.OneDimension;
+            start.OutputArguments.Value = new Argument[] {
+                    new Argument() { Name = "ExampleMethod2_outargs_A", Description = "Description: ExampleMethod2_outargs_A", DataType = DataTypeIds.UInt32, ValueRank = ValueRanks.Scalar },
+                    new Argument() { Name = "B", Description = "B", DataType = DataTypeIds.UInt32, ValueRank = ValueRanks.Scalar }
+                };
+
             exampleNode.AddChild(start);
-            // Shares the OnStart handler, which needs two UInt32 inputs; A and B supply them.
+            // Shares the OnStart handler, which needs two UInt32 inputs, A and B, and fills two
+            // UInt32 outputs.
             start.OnCallMethod = new GenericMethodCalledEventHandler(OnStart);
 
             #endregion
