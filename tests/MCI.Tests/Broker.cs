@@ -23,6 +23,7 @@ namespace MCI.Tests
     {
         public int Port { get; }
         public MqttServer Server { get; }
+        public X509Certificate2 Certificate { get; }
         public ConcurrentQueue<(string Topic, string Payload)> Received = new ConcurrentQueue<(string, string)>();
         private readonly IMqttClient watcher;
 
@@ -38,7 +39,7 @@ namespace MCI.Tests
             {
                 using (RSA key = RSA.Create(2048))
                 {
-                    X509Certificate2 certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                    X509Certificate2 certificate = Certificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
                     options.WithoutDefaultEndpoint().WithEncryptedEndpoint().WithEncryptedEndpointBoundIPAddress(IPAddress.Loopback).WithEncryptedEndpointPort(Port)
                         .WithEncryptionCertificate(X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null));
                 }

@@ -170,6 +170,10 @@ namespace MCI.Tests
             device.setProperty("PropInteger", 6);
             device.sendProperties(new SparkDataPayload(), node);
             Assert.Equal("PropInteger/FakedDevice", node.metrics.Single().name);
+            device.setProperty("PropInteger", 7);
+            node = new SparkDataPayload();
+            device.sendProperties(new SparkDataPayload(), node);
+            Assert.Equal("PropInteger/FakedDevice", node.metrics.Single().name);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace MCI.Tests
 {
     /// <summary>
     /// The MCI OPC server started with a saved device and a Node.json that points at an in-process
-    /// broker. MciMqtt is static and starts once a process, so one server serves the whole class;
+    /// broker over TLS, which takes the server's client only with its user name and password. MciMqtt is static and starts once a process, so one server serves the whole class;
     /// quitting it is checked when the class is done.
     /// </summary>
     public sealed class MqttServerFixture : IDisposable
@@ -18,14 +18,25 @@ namespace MCI.Tests
         private readonly Action restoreNodeJson;
         private readonly Action restoreDevice;
         private readonly Action restoreBirth;
-        public Broker Broker { get; } = new Broker();
+        public Broker Broker { get; } = new Broker(tls: true);
         public ServerRun Server { get; }
 
         public MqttServerFixture()
         {
-            restoreNodeJson = ServerTests.Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"127.0.0.1\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\"}}");
+            string certificate = Path.Combine(ServerTests.DataFolder, "broker.crt");
+            File.WriteAllBytes(certificate, Broker.Certificate.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert));
+            restoreNodeJson = ServerTests.Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"localhost\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\",\"Username\":\"mci\",\"Password\":\"secret\"," +
+                "\"UseTLS\":true,\"AllowUntrustedCertificates\":true,\"IgnoreCertificateChainErrors\":true,\"CertificatePath\":\"" + certificate + "\"}}");
             restoreDevice = ServerTests.Place(Path.Combine("opc", "MciOpcServerDeviceConfig.json"), "{\"name\":\"Gauge\"}");
             restoreBirth = ServerTests.Place(Path.Combine("opc", "MciOpcServerDbirthConfig.json"), "{\"metrics\":[{\"name\":\"DCon/Zero\",\"datatype\":11,\"value\":false}]}");
+            Broker.Server.ValidatingConnectionAsync += e =>
+            {
+                if (e.ClientId == "M-MCIOPC" && (e.UserName != "mci" || e.Password != "secret"))
+                {
+                    e.ReasonCode = MQTTnet.Protocol.MqttConnectReasonCode.BadUserNameOrPassword;
+                }
+                return Task.CompletedTask;
+            };
             int subscribed = 0;
             Broker.Server.InterceptingSubscriptionAsync += e =>
             {
@@ -51,6 +62,7 @@ namespace MCI.Tests
                 restoreNodeJson();
                 restoreDevice();
                 restoreBirth();
+                File.Delete(Path.Combine(ServerTests.DataFolder, "broker.crt"));
                 Broker.Dispose();
             }
         }
@@ -103,6 +115,7 @@ namespace MCI.Tests
         public void DataUpdatesTheValuesAfterTheBirth()
         {
             string birth = "{\"metrics\":[{\"name\":\"Prop/Temp\",\"datatype\":3,\"value\":1},{\"name\":\"Prop/EchoCount\",\"datatype\":3,\"value\":0},{\"name\":\"Prop/Pos\",\"datatype\":19,\"value\":{\"metrics\":[{\"name\":\"PX\",\"datatype\":10,\"value\":1.5}]}}]}";
+            fixture.Broker.Publish("LanreFen1.0/G/DDATA/M/Probe", "{}");
             fixture.Broker.Publish("LanreFen1.0/G/DDATA/M/Probe", "{\"metrics\":[{\"name\":\"Prop/Temp\",\"datatype\":3,\"value\":5}]}");
             fixture.Broker.Publish("LanreFen1.0/G/DBIRTH/M/Probe", birth);
             fixture.Eventually("read Temp", "Temp [Temp] = 1\n");
@@ -153,6 +166,14 @@ namespace MCI.Tests
             // A saved device's commands are sent before any live birth of it.
             Assert.Equal("Good\n", fixture.Server.Send("write Zero true"));
             Assert.Equal(JToken.Parse("{\"name\":\"DCon/Zero\",\"datatype\":11,\"value\":true}"), LastCommand("LanreFen1.0/G/DCMD/M/Gauge", 1), JToken.EqualityComparer);
+            Assert.DoesNotContain(fixture.Broker.Server.GetRetainedMessagesAsync().Result, m => m.Topic.Contains("CMD"));
+
+            // A second device with the same template gets a template node of its own, and its
+            // commands go to it.
+            fixture.Broker.Publish("LanreFen1.0/G/DBIRTH/M/Cmm2", CmmBirth);
+            Assert.True(Broker.Until(() => fixture.Server.Send("browse").Contains("    Cmm2-Commands [Cmm2-Commands]\n      Move [Move]\n")));
+            Assert.Equal("Good\n", fixture.Server.Send("write Run_Move true"));
+            Assert.Equal("DCon/Move", (string)LastCommand("LanreFen1.0/G/DCMD/M/Cmm2", 1)["name"]);
         }
     }
 }

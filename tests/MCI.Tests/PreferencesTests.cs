@@ -85,7 +85,7 @@ namespace MCI.Tests
         }
 
         [Fact]
-        public void CorrectionLoopLogsEachFailingSettingUntilFixed()
+        public void CorrectionLogsEachFailingSettingOnceAndReturns()
         {
             SparkPreferences preferences = new SparkPreferences();
             preferences.Logger.LogFileName = "";
@@ -93,17 +93,9 @@ namespace MCI.Tests
             UserInterfaceInterceptor interceptor = new UserInterfaceInterceptor();
             interceptor.addressPreferences(preferences, new PreferencesManager(folder));
             List<string> logged = new List<string>();
-            interceptor.OnLogMessage = (sender, message, level) =>
-            {
-                logged.Add(message);
-                if (logged.Count == 2)
-                {
-                    preferences.Logger.LogFileName = "Log.txt";
-                    preferences.MqttSetup.Machine_id = "M";
-                }
-            };
+            interceptor.OnLogMessage = (sender, message, level) => logged.Add(message);
 
-            interceptor.developmentFunctionPreferenceCorrection();
+            Assert.True(System.Threading.Tasks.Task.Run(interceptor.developmentFunctionPreferenceCorrection).Wait(5000));
 
             Assert.Equal(new[] { "Logfilename is not present, plaese edit configuration file.", "this parameter may never be empty, please check preferences." }, logged);
         }

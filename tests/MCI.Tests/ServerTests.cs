@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -71,6 +72,7 @@ namespace MCI.Tests
             Action restoreDevice = Place(Path.Combine("opc", "MciOpcServerDeviceConfig.json"), "{\"name\": \"Saved\"}");
             Action restoreBirth = Place(Path.Combine("opc", "MciOpcServerDbirthConfig.json"), "{\"metrics\":[" +
                 "{\"name\":\"Prop/Temperature\",\"datatype\":10,\"value\":21.5}," +
+                "{\"name\":\"Prop/Word\",\"datatype\":6,\"value\":40000},{\"name\":\"Prop/Count\",\"datatype\":7,\"value\":3000000000},{\"name\":\"Prop/Gain\",\"datatype\":9,\"value\":1e30}," +
                 "{\"name\":\"DCon/Move\",\"datatype\":3,\"value\":0}," +
                 "{\"name\":\"Prop/Position\",\"datatype\":19,\"value\":{\"metrics\":[{\"name\":\"X\",\"datatype\":10,\"value\":1.5}]}}," +
                 "{\"name\":\"DCon/Goto\",\"datatype\":19,\"value\":{\"metrics\":[{\"name\":\"TargetX\",\"datatype\":10,\"value\":0.0}]}}]}");
@@ -83,6 +85,9 @@ namespace MCI.Tests
                     Assert.Contains("    Saved-Commands [Saved-Commands]\n      Goto [Goto]\n        TargetX [TargetX] = 0\n        Run_Goto [Run_Goto] = False\n      Goto_Method [Goto_Method] (method)\n", browse);
                     Assert.Contains("      Move [Move] = 0\n      Move_Method [Move_Method] (method)\n        InputArguments [Move_MethodArgs] = [Move_arg]\n", browse);
                     Assert.Equal("BadNotWritable\n", server.Send("write Temperature 3"));
+                    Assert.Equal("Word [Word] = 40000\n", server.Send("read Word"));
+                    Assert.Equal("Count [Count] = 3000000000\n", server.Send("read Count"));
+                    Assert.Equal("Gain [Gain] = 1E+30\n", server.Send("read Gain"));
                     Assert.Equal("Good\n", server.Send("write TargetX 3"));
                     Assert.Equal("BadTypeMismatch\n", server.Send("write TargetX [4]"));
                 }
@@ -91,6 +96,30 @@ namespace MCI.Tests
             {
                 restoreDevice();
                 restoreBirth();
+            }
+        }
+
+        [Fact]
+        public void StartGoesOnWhenMqttCannotBeSetUp()
+        {
+            Action restoreNodeJson = Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"\",\"Group_id\":\"G\",\"Machine_id\":\"M\"}}");
+            try
+            {
+                ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+                start.ArgumentList.Add(typeof(MciOpcServerCore.Program).Assembly.Location);
+                using (Process server = Process.Start(start))
+                {
+                    server.StandardInput.WriteLine("read Data");
+                    server.StandardInput.WriteLine("quit");
+                    string output = server.StandardOutput.ReadToEnd();
+                    Assert.True(server.WaitForExit(30000));
+                    Assert.Equal(0, server.ExitCode);
+                    Assert.Contains("Data [Data] = 1\n", output);
+                }
+            }
+            finally
+            {
+                restoreNodeJson();
             }
         }
     }

@@ -20,6 +20,8 @@ namespace MCI.Tests
             birth.metrics.Add(new SparkPlugMetricClass("double", 10, 1.5));
             birth.metrics.Add(new SparkPlugMetricClass("bool", 11, true));
             birth.metrics.Add(new SparkPlugMetricClass("byte", 5, (byte)9));
+            birth.metrics.Add(new SparkPlugMetricClass("negative", 3, -2));
+            birth.metrics.Add(new SparkPlugMetricClass("negativeLong", 4, -3L));
             birth.metrics.Add(new SparkPlugMetricClass("template", 19, new SparkplugTemplate(new List<SparkPlugMetricClass> { new SparkPlugMetricClass("inner", 12, "text") })));
             Payload decoded = SparkplugProtoConverters.ConvertIncommingPayload(SparkplugProtoConverters.ConvertBirth(birth, 3, true));
 
@@ -32,6 +34,9 @@ namespace MCI.Tests
             Assert.Equal(true, ((SparkPlugMetricClass)values["bool"]).value);
             Assert.Equal((byte)9, ((SparkPlugMetricClass)values["byte"]).value);
             Assert.Equal((int)eSparkplugDataType.UINT8, ((SparkPlugMetricClass)values["byte"]).datatype);
+            Assert.Equal(unchecked((uint)-2), ((SparkPlugMetricClass)values["negative"]).value);
+            Assert.Equal(unchecked((ulong)-3L), ((SparkPlugMetricClass)values["negativeLong"]).value);
+            Assert.Equal((byte)7, ((SparkPlugMetricClass)SparkplugProtoConverters.sparkValue(new Payload.Types.Metric { Name = "b", Datatype = 5, IntValue = 7 })).value);
             Assert.Equal("text", ((SparkplugTemplate)values["template"]).metrics.Single().value);
 
             SparkDataPayload data = new SparkDataPayload(new SparkPlugMetricClass("list", 19, new SparkplugTemplateList(new List<SparkPlugMetricClass> { new SparkPlugMetricClass("a", 12, "x"), new SparkPlugMetricClass("b", 3, 1) })));

@@ -91,6 +91,22 @@ namespace MCI.Tests
                 Assert.False(refused.IsConnected);
                 MqttRepresentive.mqttClient.StopAsync().Wait();
 
+                // A certificate file without chain verification does not let an untrusted broker in.
+                preferences.MqttSetup.CertificatePath = "broker.crt";
+                messages.Clear();
+                refused.Connect(preferences.MqttSetup, 1).Wait();
+                Assert.True(Broker.Until(() => messages.Any(m => m.StartsWith("Connection Failed"))));
+                Assert.False(refused.IsConnected);
+                MqttRepresentive.mqttClient.StopAsync().Wait();
+
+                // Settings that no connection can be set up with are reported.
+                preferences.MqttSetup.Broker = "";
+                refused.Connect(preferences.MqttSetup, 1).Wait();
+                Assert.True(refused.hasError);
+                Assert.Contains(messages, m => m.StartsWith("Connection setup failed"));
+
+                preferences.MqttSetup.Broker = "127.0.0.1";
+                preferences.MqttSetup.CertificatePath = "";
                 preferences.MqttSetup.AllowUntrustedCertificates = true;
                 MqttRepresentive allowed = new MqttRepresentive();
                 allowed.OnMessageFromRepresentiveLayer = (sender, message, level) => { };

@@ -134,7 +134,7 @@ namespace Core
 
                                 if (!setup.VerifyCertificateChain)
                                 {
-                                    return true;
+                                    return certContext.SslPolicyErrors == SslPolicyErrors.None || setup.AllowUntrustedCertificates;
                                 }
 
                                 if (!File.Exists(setup.CertificatePath))
@@ -232,8 +232,10 @@ namespace Core
 
                 return Task.CompletedTask;
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                this.hasError = true;
+                this.OnMessageFromRepresentiveLayer("MainNode", "Connection setup failed: " + ex.Message, Types.Constants_Enums.eLogLevel.Error);
                 return Task.CompletedTask;
             }
         }

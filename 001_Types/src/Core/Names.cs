@@ -187,7 +187,7 @@ namespace Core
             {
                 "PropMachPosMove", new Dictionary<bool, string>
                 {
-                    { false, "Prop/Mov" }, { true, "Properties/IsMovin" },
+                    { false, "Prop/Mov" }, { true, "Properties/IsMoving" },
                 }
             },
         };

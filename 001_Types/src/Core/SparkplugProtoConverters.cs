@@ -99,7 +99,7 @@ namespace Core
                         {
                             try
                             {
-                                Type valueType = metricClass.value.GetType();
+                                Type valueType = metricClass.value?.GetType();
                                 bool isList = (valueType != null) && (valueType == typeof(Types.SparkplugTemplateList));
                                 // A SparkplugTemplateList is flattened: each inner metric becomes
                                 // its own top-level metric, and the list's own name is not sent.
@@ -187,8 +187,8 @@ namespace Core
                     }
                 case 5://byte
                     {
-                        // Only the first byte of BytesValue is kept.
-                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT8, metric.BytesValue.ToByteArray()[0]);
+                        // Only the first byte of BytesValue is kept; without bytes the value is in IntValue.
+                        return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT8, metric.BytesValue.IsEmpty ? (byte)metric.IntValue : metric.BytesValue.ToByteArray()[0]);
                     }
                 case 6:
                     {
@@ -301,7 +301,7 @@ namespace Core
                         protoMetric.IntValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt32 cubv = System.Convert.ToUInt32(sparkDataValue);
+                            UInt32 cubv = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
                             protoMetric.IntValue = cubv;
                         }
                         break;
@@ -312,7 +312,7 @@ namespace Core
                         protoMetric.IntValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt32 cubv = System.Convert.ToUInt32(sparkDataValue);
+                            UInt32 cubv = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
                             protoMetric.IntValue = cubv;
                         }
                         break;
@@ -323,7 +323,7 @@ namespace Core
                         protoMetric.LongValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt64 cubv = System.Convert.ToUInt64(sparkDataValue);
+                            UInt64 cubv = unchecked((UInt64)System.Convert.ToInt64(sparkDataValue));
                             protoMetric.LongValue = cubv;
                         }
                         break;

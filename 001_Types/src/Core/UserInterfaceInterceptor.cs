@@ -208,20 +208,19 @@ namespace Core
 
 
         /// <summary>
-        /// Validates the whole configuration through the preferences manager. While that fails, it
+        /// Validates the whole configuration through the preferences manager. When that fails, it
         /// logs which logging, debug, automation, dimension and broker connection settings are
-        /// rejected. It holds the calling thread until the manager reports success.
+        /// rejected, once, and returns.
         /// </summary>
         public void developmentFunctionPreferenceCorrection()
         {
             string errMsg = "";
-            // The loop only ends once CheckPreferences on the manager reports success for the
-            // stored preferences. Each pass runs every individual check below and logs each one
-            // that fails, so one bad setting is reported again on every pass.
-            while (!m_preferenceManager.CheckPreferences(m_preferences, out errMsg))
+            // When CheckPreferences on the manager fails for the stored preferences, every
+            // individual check below runs and each one that fails is logged.
+            if (!m_preferenceManager.CheckPreferences(m_preferences, out errMsg))
             {
                 // errMsg is an out argument, so every check overwrites it. Clearing it here keeps
-                // a message from the previous pass out of the first check's result.
+                // the manager's message out of the first check's result.
                 errMsg = "";
                 // The folder is validated with the same name check as the log file name. Both
                 // report with a fixed text rather than the checker's own message.

@@ -406,7 +406,7 @@ namespace Types
                         }
                         else
                         {
-                            nodeCollection.metrics.Add(spm);
+                            nodeCollection.metrics.Add(new SparkPlugMetricClass(spm.name, spm.datatype, spm.value));
 
                             // Manipulate the name of the metric to add the Device name. The external app needs to interpret that
                             // i.e. change the Device namespace for a specifice device instance (index)

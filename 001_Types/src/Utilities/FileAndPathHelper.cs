@@ -22,9 +22,7 @@ namespace Utilities
         public static void Initialize()
         {
             ExePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            // This takes the directory part of the assembly display name, not of a file path, so
-            // the result is not a folder name.
-            ExeName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().FullName);
+            ExeName = Path.GetFileName(Assembly.GetExecutingAssembly().Location);
 
             // Vendor folder then app folder, e.g. "ExampleVendor\Metrology Communication
             // Interface", appended to both shared roots below.

@@ -69,22 +69,32 @@ namespace MciMqtt
                 {
                     break;
                 }
-                string JSON = Encoding.UTF8.GetString(nextMessage.Payload);
-                JToken payload = JsonConvert.DeserializeObject<JToken>(JSON);
-
-                if(payload["metrics"].Count() == 1)
+                // A message that can't be read or handled is logged and skipped, so the thread
+                // goes on with the next one.
+                try
                 {
-                    string metricName = payload["metrics"][0]["name"].ToString();
-                    if(metricName.Contains("Echo"))
+                    string JSON = Encoding.UTF8.GetString(nextMessage.Payload);
+                    JToken payload = JsonConvert.DeserializeObject<JToken>(JSON);
+
+                    if(payload["metrics"].Count() == 1)
                     {
-                        continue;
+                        string metricName = payload["metrics"][0]["name"].ToString();
+                        if(metricName.Contains("Echo"))
+                        {
+                            continue;
+                        }
                     }
+
+                    log.Add(nextMessage.Topic);
+                    log.Add(JSON);
+
+                    NewMessage(nextMessage.Topic, payload, JSON);
                 }
-
-                log.Add(nextMessage.Topic);
-                log.Add(JSON);
-
-                NewMessage(nextMessage.Topic, payload, JSON);
+                catch (Exception ex)
+                {
+                    log.Add("Failed to process message on topic " + nextMessage.Topic);
+                    log.Add(ex.Message);
+                }
 
             } // while(isRunning)
         } //private static void ProcessMessageQueue()
@@ -126,7 +136,7 @@ namespace MciMqtt
                 .WithTopic(commandTopic)
                 .WithPayload(jsonbytes)
                 .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-                .WithRetainFlag()
+                .WithRetainFlag(false)
                 .Build();
 
             mqttClient.EnqueueAsync(message);
@@ -167,7 +177,7 @@ namespace MciMqtt
                 .WithTopic(commandTopic)
                 .WithPayload(jsonbytes)
                 .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-                .WithRetainFlag()
+                .WithRetainFlag(false)
                 .Build();
 
             mqttClient.EnqueueAsync(message);
@@ -201,7 +211,7 @@ namespace MciMqtt
                 .WithTopic(commandTopic)
                 .WithPayload(data)
                 .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-                .WithRetainFlag()
+                .WithRetainFlag(false)
                 .Build();
 
             mqttClient.EnqueueAsync(message);
@@ -239,7 +249,11 @@ namespace MciMqtt
         {
             isRunning = false;
             RecievedQueue.CompleteAdding();
-            disconnectFromBroker();
+            // A connection that failed before the client was created leaves nothing to stop.
+            if (mqttClient != null)
+            {
+                disconnectFromBroker().Wait();
+            }
             MessageQueueThread.Join();
         }
 
@@ -248,7 +262,7 @@ namespace MciMqtt
             try
             {
 
-                connectToBroker();
+                connectToBroker().GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -264,7 +278,7 @@ namespace MciMqtt
 
 
 
-        private static async void connectToBroker()
+        private static async Task connectToBroker()
         {
 
 
@@ -274,8 +288,11 @@ namespace MciMqtt
 
             Username = preferences.MqttSetup.Username;
             Password = preferences.MqttSetup.Password;
+            // Credentials are sent when either is set, as MqttRepresentive sends them.
+            UseAuthentication = !string.IsNullOrEmpty(Username) || !string.IsNullOrEmpty(Password);
 
             UseSecurity = preferences.MqttSetup.UseTLS;
+            UseTls = preferences.MqttSetup.UseTLS;
             CertificatePath = preferences.MqttSetup.CertificatePath;
             IgnoreCertificateRevocationErrors = preferences.MqttSetup.IgnoreCertificateRevocationErrors;
             IgnoreCertificateChainErrors = preferences.MqttSetup.IgnoreCertificateChainErrors;
@@ -429,7 +446,7 @@ namespace MciMqtt
             log.Add("Done");
         }
 
-        private static async void disconnectFromBroker()
+        private static async Task disconnectFromBroker()
         {
             log.Add("Disconnect...");
 

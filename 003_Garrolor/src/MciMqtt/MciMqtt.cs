@@ -65,7 +65,7 @@ namespace MciMqtt
                 {
                 string body = string.Empty;
                 string deviceName;
-                body = System.Text.Encoding.UTF8.GetString(msg.PayloadSegment.Array);
+                body = System.Text.Encoding.UTF8.GetString(msg.PayloadSegment.Array, msg.PayloadSegment.Offset, msg.PayloadSegment.Count);
 
                 JToken parms = JsonConvert.DeserializeObject<JToken>(body);
                 if (parms["metrics"].Count()==1)
@@ -79,7 +79,7 @@ namespace MciMqtt
                 log.Add(body);
 
                 deviceName = msg.Topic.Split('/').Last();
-                if (msg.Topic.Contains("NBIRTH"))
+                if (msg.Topic.Contains("NBIRTH") || msg.Topic.Contains("NDATA"))
                 {
                     deviceName = "Node";
 				}
@@ -102,7 +102,7 @@ namespace MciMqtt
                     {
                         string metricName = message["name"].ToString();
                         //Save the json object in case a COMMAND came in. Then it is easy to send back the original 
-                        BIRTHMetricsJObject[deviceName].Add(metricName, message);
+                        BIRTHMetricsJObject[deviceName][metricName] = message;
 
                         if (metricName.Contains("Prop"))
                         {
@@ -152,7 +152,7 @@ namespace MciMqtt
 							dev.Metrics.Add(metric);
 							if (dev.TypeOfMetric == MetricType.Command)
 							{
-								commands.Add(deviceName + "." + metric.Name, new garrolor.mci.opc.server.mqtt.MciCommand() { name = metricName, datatype = dataType });
+								commands[deviceName + "." + metric.Name] = new garrolor.mci.opc.server.mqtt.MciCommand() { name = metricName, datatype = dataType };
 							}
 						}
                     }
@@ -239,8 +239,7 @@ namespace MciMqtt
 			}
 			JToken firstMetric = BIRTHMetricsJObject[device][metricName];
 			//Change the desired value
-			var ret = firstMetric["value"]["metrics"]
-					.FirstOrDefault(x => x["name"].Value<string>() == name);
+			var ret = firstMetric;
 			var opcValue = MciOpcConverters.ConvertDataValue(value, datatype, -1);
 			ret["value"] =  opcValue;
 			//Now send it!
@@ -251,7 +250,7 @@ namespace MciMqtt
 				.WithTopic(topic)
 				.WithPayload(bytesSend)
 				.WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-				.WithRetainFlag(true)
+				.WithRetainFlag(false)
 				.Build();
 			mqttClient.EnqueueAsync(messageSend);
 		}
@@ -287,7 +286,7 @@ namespace MciMqtt
 				.WithTopic(topic)
 				.WithPayload(bytesSend)
 				.WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-				.WithRetainFlag(true)
+				.WithRetainFlag(false)
 				.Build();
 			mqttClient.EnqueueAsync(messageSend);
         }
@@ -318,7 +317,7 @@ namespace MciMqtt
                 .WithTopic(topic)
                 .WithPayload(bytes)
                 .WithQualityOfServiceLevel(MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce)
-                .WithRetainFlag(true)
+                .WithRetainFlag(false)
                 .Build();
             mqttClient.EnqueueAsync(message);
         }
@@ -338,7 +337,10 @@ namespace MciMqtt
         public static void Shutdown()
         {
             RecievedQueue.CompleteAdding();
-            disconnectFromBroker();
+            if (mqttClient != null)
+            {
+                disconnectFromBroker().Wait();
+            }
             MessageQueueThread.Join();
         }
 
@@ -347,7 +349,7 @@ namespace MciMqtt
 		{
 			try
 			{
-				connectToBroker();
+				connectToBroker().GetAwaiter().GetResult();
 			}
 			catch (Exception ex)
 			{
@@ -360,14 +362,16 @@ namespace MciMqtt
 				}
 			}
 		}
-        static async void connectToBroker()
+        static async Task connectToBroker()
         {
 			HostAddress = preferences.MqttSetup.Broker;
 			Port = preferences.MqttSetup.Port;
 			ClientId = preferences.MqttSetup.Machine_id + "-MCIOPC";
             Username = preferences.MqttSetup.Username;
             Password = preferences.MqttSetup.Password;
+            UseAuthentication = !string.IsNullOrEmpty(Username) || !string.IsNullOrEmpty(Password);
             UseSecurity = preferences.MqttSetup.UseTLS;
+            UseTls = preferences.MqttSetup.UseTLS;
             CertificatePath = preferences.MqttSetup.CertificatePath;
             IgnoreCertificateRevocationErrors = preferences.MqttSetup.IgnoreCertificateRevocationErrors;
             IgnoreCertificateChainErrors = preferences.MqttSetup.IgnoreCertificateChainErrors;
@@ -485,7 +489,7 @@ namespace MciMqtt
             log.Add("Done");
 
         }
-        private static async void disconnectFromBroker()
+        private static async Task disconnectFromBroker()
         {
             log.Add("Disconnect...");
             mqttClient.ConnectedAsync -= OnClientConnectedCallback;

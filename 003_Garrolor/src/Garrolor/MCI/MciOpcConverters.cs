@@ -16,9 +16,8 @@ namespace Garrolor.MCI
             /// <returns></returns>
             public static uint GetOpcDataTypeFromSparkplug(int SparkplugDataType)
             {
-                // Several unsigned types map to signed types one size wider or equal: UInt16
-                // becomes Int16 and UInt32 becomes Int32, so large unsigned values may not fit
-                // when ConvertDataValue casts them.
+                // Int8 and UInt8 map to the 16-bit types; the other integer types keep their size
+                // and sign.
                 switch (SparkplugDataType)
                 {
                     case (int)MCIDataType.Unknown:
@@ -34,11 +33,11 @@ namespace Garrolor.MCI
                     case (int)MCIDataType.UInt8:
                         return DataTypes.UInt16;
                     case (int)MCIDataType.UInt16:
-                        return DataTypes.Int16;
+                        return DataTypes.UInt16;
                     case (int)MCIDataType.UInt32:
-                        return DataTypes.Int32;
+                        return DataTypes.UInt32;
                     case (int)MCIDataType.UInt64:
-                        return DataTypes.Int64;
+                        return DataTypes.UInt64;
                     case (int)MCIDataType.Float:
                         return DataTypes.Float;
                     case (int)MCIDataType.Double:
@@ -105,9 +104,8 @@ namespace Garrolor.MCI
                         return System.Convert.ChangeType(dataValue, TypeCode.UInt32); ;
                     case DataTypes.UInt64:
                         return System.Convert.ChangeType(dataValue, TypeCode.UInt64); ;
-                    // Float values are converted to decimal, not to float.
                     case DataTypes.Float:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Decimal); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Single); ;
                     case DataTypes.Double:
                         // Arrays arrive as Newtonsoft JArray, which is why the type is checked by
                         // name before casting.

@@ -132,6 +132,7 @@ namespace Garrolor.MCI
                     m_simulationTimer = null;
                 }
             }
+            base.Dispose(disposing);
         }
         #endregion
 
@@ -242,7 +243,7 @@ namespace Garrolor.MCI
                 sproperty.DataType = DataTypeIds.String;
                 sproperty.AccessLevel = AccessLevels.CurrentReadOrWrite;
                 sproperty.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
-                property.ValueRank = ValueRanks.Scalar;
+                sproperty.ValueRank = ValueRanks.Scalar;
                 // "Echo" contains no "Run_", so writes here are stored but never start a command.
                 sproperty.OnWriteValue = OnWritePropertyTagValue;
                 sproperty.Value = "Prop/State";
@@ -648,7 +649,7 @@ namespace Garrolor.MCI
         #endregion
         public void SetNewValue(string name, int value)
         {
-            QualifiedName qualifiedName = new QualifiedName(name);
+            QualifiedName qualifiedName = new QualifiedName(name, NamespaceIndex);
 
             Opc.Ua.BaseInstanceState newNode = exampleNode.FindChild(SystemContext, qualifiedName);
 
@@ -658,7 +659,7 @@ namespace Garrolor.MCI
 
             PropertyState newPropertyState = (PropertyState)nodes[0];
 
-            property.Value = value;
+            ((BaseVariableState)newNode).Value = value;
 
             exampleNode.ClearChangeMasks(SystemContext, true);
         }
@@ -1063,9 +1064,9 @@ namespace Garrolor.MCI
             Opc.Ua.BaseObjectState templateNode = null;
             
             //Node for the Template Type
-            if (currentMciToOpcCategoryNode.ContainsKey(mciOpcMetrics.Name))
+            if (currentMciToOpcCategoryNode.ContainsKey(mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name))
             {
-                templateNode = currentMciToOpcCategoryNode[mciOpcMetrics.Name];
+                templateNode = currentMciToOpcCategoryNode[mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name];
             }
             else
             {
@@ -1080,7 +1081,7 @@ namespace Garrolor.MCI
 
                 AddPredefinedNode(SystemContext, templateNode);
 
-                currentMciToOpcCategoryNode.Add(mciOpcMetrics.Name, templateNode);
+                currentMciToOpcCategoryNode.Add(mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name, templateNode);
 
                 templateNode.StateChanged += TemplateNode_StateChanged;
             }
@@ -1214,7 +1215,7 @@ namespace Garrolor.MCI
             PropertyState property2 = new PropertyState(exampleNode5);
             property2.NodeId = new NodeId("Data2", NamespaceIndex);
             property2.BrowseName = new QualifiedName("Data2", NamespaceIndex);
-            property2.DisplayName = property.BrowseName.Name;
+            property2.DisplayName = property2.BrowseName.Name;
             property2.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
             property2.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
             property2.DataType = DataTypeIds.Int32;
