@@ -87,6 +87,9 @@ namespace MCI.Tests
 
             Assert.Contains("PropInteger/FakedDevice", node.metrics.Select(m => m.name));
             Assert.Equal(8, node.metrics.Count);
+            node = new SparkBirthPayload();
+            device.sendBirthCertificate(node);
+            Assert.Contains("PropInteger/FakedDevice", node.metrics.Select(m => m.name));
             Assert.Empty(transport.theMessages.memory);
         }
 

@@ -149,7 +149,9 @@ namespace Types
                 }
                 else
                 {
-                    dataCollection.metrics.Add(pair.Value.getSpmMetric());
+                    // A copy carries the device name, so the stored metric keeps its own.
+                    SparkPlugMetricClass spm = pair.Value.getSpmMetric();
+                    dataCollection.metrics.Add(new SparkPlugMetricClass(spm.name, spm.datatype, spm.value));
                     dataCollection.metrics[dataCollection.metrics.Count - 1].name += "/" + myDeviceName;
                 }
             }
@@ -161,7 +163,9 @@ namespace Types
                 }
                 else
                 {
-                    dataCollection.metrics.Add(pair.Value.GetSpmValueChangeFlag());
+                    // A copy carries the device name, so the stored metric keeps its own.
+                    SparkPlugMetricClass spm = pair.Value.GetSpmValueChangeFlag();
+                    dataCollection.metrics.Add(new SparkPlugMetricClass(spm.name, spm.datatype, spm.value));
                     dataCollection.metrics[dataCollection.metrics.Count - 1].name += "/" + myDeviceName;
                 }
             }
