@@ -10,7 +10,8 @@ namespace MCI.Tests
 {
     /// <summary>
     /// The MCI OPC server started with a saved device and a Node.json that points at an in-process
-    /// broker over TLS, which takes the server's client only with its user name and password. MciMqtt is static and starts once a process, so one server serves the whole class;
+    /// broker over TLS, which takes the server's client only with its user name and password.
+    /// MciMqtt is static and starts once a process, so one server serves the whole class;
     /// quitting it is checked when the class is done.
     /// </summary>
     public sealed class MqttServerFixture : IDisposable
@@ -18,13 +19,14 @@ namespace MCI.Tests
         private readonly Action restoreNodeJson;
         private readonly Action restoreDevice;
         private readonly Action restoreBirth;
+        private readonly Action restoreCertificate;
         public Broker Broker { get; } = new Broker(tls: true);
         public ServerRun Server { get; }
 
         public MqttServerFixture()
         {
             string certificate = Path.Combine(ServerTests.DataFolder, "broker.crt");
-            File.WriteAllBytes(certificate, Broker.Certificate.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert));
+            restoreCertificate = ServerTests.Place("broker.crt", Broker.Certificate.ExportCertificatePem());
             restoreNodeJson = ServerTests.Place("Node.json", "{\"MqttSetup\":{\"Broker\":\"localhost\",\"Port\":" + Broker.Port + ",\"Group_id\":\"G\",\"Machine_id\":\"M\",\"Username\":\"mci\",\"Password\":\"secret\"," +
                 "\"UseTLS\":true,\"AllowUntrustedCertificates\":true,\"IgnoreCertificateChainErrors\":true,\"CertificatePath\":\"" + certificate + "\"}}");
             restoreDevice = ServerTests.Place(Path.Combine("opc", "MciOpcServerDeviceConfig.json"), "{\"name\":\"Gauge\"}");
@@ -62,7 +64,7 @@ namespace MCI.Tests
                 restoreNodeJson();
                 restoreDevice();
                 restoreBirth();
-                File.Delete(Path.Combine(ServerTests.DataFolder, "broker.crt"));
+                restoreCertificate();
                 Broker.Dispose();
             }
         }
