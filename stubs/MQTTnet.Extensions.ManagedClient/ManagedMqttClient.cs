@@ -1,5 +1,5 @@
 // Stand-in for MQTTnet 4's managed client (MQTTnet.Extensions.ManagedClient), which no registry
-// serves for MQTTnet 5. Only the members that MqttRepresentive (001) and MciMqtt (002) call. It hands
+// serves for MQTTnet 5. Only the members that MqttRepresentive (Types) and MciMqtt call. It hands
 // on to MQTTnet 5's IMqttClient: StartAsync returns at once and connects in the background, a failed
 // attempt raises ConnectingFailedAsync and is tried again after the reconnect delay, every subscribed
 // topic is subscribed on each connect, and enqueued messages are published in order once connected.

@@ -1,4 +1,4 @@
-// Stand-in for the OPC UA .NET SDK (Opc.Ua): the constant tables that 003_Garrolor names, with the
+// Stand-in for the OPC UA .NET SDK (Opc.Ua): the constant tables that Garrolor names, with the
 // numeric values of the OPC UA standard.
 namespace Opc.Ua
 {

@@ -1,4 +1,4 @@
-// Stand-in for the OPC UA .NET SDK (Opc.Ua): the node classes 003_Garrolor's node manager builds its
+// Stand-in for the OPC UA .NET SDK (Opc.Ua): the node classes Garrolor's node manager builds its
 // address space from. They keep what is set on them; a write or call goes through the node's
 // handlers the way the SDK runs them.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the OPC UA .NET SDK (Opc.Ua), which no registry serves. Only the types and members
-// that 003_Garrolor's node manager and its start call: node ids, names, texts and status codes.
+// that Garrolor's node manager and its start call: node ids, names, texts and status codes.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Stand-in for the OPC UA .NET SDK's server side (Opc.Ua.Server): the host that loads 003_Garrolor's
+// Stand-in for the OPC UA .NET SDK's server side (Opc.Ua.Server): the host that loads Garrolor's
 // node manager. Only what the node manager and its start call: the server's namespace table, the
 // system context, and the node manager base that keeps the predefined nodes by NodeId.
 using System;
