@@ -80,7 +80,7 @@ namespace Garrolor.MCI
                     string[] splitName = metricName.Split('/');
                     // The name must hold at least one '/'; for "Prop/Speed" the node name is
                     // "Speed", and a name without a slash throws IndexOutOfRangeException.
-                    var OpcMetricName = splitName[1];
+                    var opcMetricName = splitName[1];
                     int dataType = int.Parse(metric["datatype"].ToString());
                     var val = metric["value"];
                     var value = val.ToObject<object>();
@@ -91,7 +91,7 @@ namespace Garrolor.MCI
                     {
                         var opcTemplateMetric = new MciOpcTemplateMetric()
                         {
-                            Name = OpcMetricName,
+                            Name = opcMetricName,
                             DeviceName = deviceTopicName,
                             TypeOfMetric = opcMetric.TypeOfMetric,
                             JsonData = metric
@@ -120,7 +120,7 @@ namespace Garrolor.MCI
                     {
                         var opcValue = new MciOpcMetric()
                         {
-                            Name = OpcMetricName,
+                            Name = opcMetricName,
                             TypeOfMetric = opcMetric.TypeOfMetric,
                             Value = value,
                             DataType = dataType
@@ -169,11 +169,9 @@ namespace Garrolor.MCI
                         var val = metric["value"];
                         if (dataType == (int)MCIDataType.MciTemplate)
                         {
-                            var x = val["metrics"];
-                            foreach (var templateMetric in x)
+                            foreach (var templateMetric in val["metrics"])
                             {
-                                var y = templateMetric["value"];
-                                var templateMetricValueAsObject = y.ToObject<object>();
+                                var templateMetricValueAsObject = templateMetric["value"].ToObject<object>();
                                 Debug.WriteLine(String.Format("{0} - {1}",propertyMetricName,templateMetric["name"]));
                                 // Each template member is set one at a time by its inner name
                                 // under the template node created at birth.

@@ -70,7 +70,7 @@ namespace Garrolor.MCI
                 // Array types are the enum members lying strictly between ArrayError and
                 // UnknownArray, so this relies on the MCIDataType member order.
                 if (SparkplugDataType > (int)MCIDataType.ArrayError && SparkplugDataType < (int)MCIDataType.UnknownArray)
-                    return 1;
+                    return ValueRanks.OneDimension;
                 else
                     return ValueRanks.Scalar;
             }
@@ -91,21 +91,21 @@ namespace Garrolor.MCI
                     // Convert.ChangeType to Object returns the value unchanged when it implements
                     // IConvertible and throws InvalidCastException otherwise.
                     case DataTypes.BaseDataType:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Object); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Object);
                     case DataTypes.Int16:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Int16); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Int16);
                     case DataTypes.Int32:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Int32); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Int32);
                     case DataTypes.Int64:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Int64); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Int64);
                     case DataTypes.UInt16:
-                        return System.Convert.ChangeType(dataValue, TypeCode.UInt16); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.UInt16);
                     case DataTypes.UInt32:
-                        return System.Convert.ChangeType(dataValue, TypeCode.UInt32); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.UInt32);
                     case DataTypes.UInt64:
-                        return System.Convert.ChangeType(dataValue, TypeCode.UInt64); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.UInt64);
                     case DataTypes.Float:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Single); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Single);
                     case DataTypes.Double:
                         // Arrays arrive as Newtonsoft JArray, which is why the type is checked by
                         // name before casting.
@@ -113,20 +113,20 @@ namespace Garrolor.MCI
 
                         if (t == "JArray")
                         {
-                            JArray arry = (JArray)dataValue;
+                            JArray array = (JArray)dataValue;
 
                             // An empty array gives a zero-length double[] because the first
                             // element is needed to choose between one and two dimensions.
-                            if (arry.Count > 0)
+                            if (array.Count > 0)
                             {
-                                JToken rws = arry[0];
+                                JToken firstItem = array[0];
 
                                 // Example: [[1,2],[3,4]] becomes double[2,2]; [1,2] becomes
                                 // double[2].
-                                if (rws.GetType().Name == "JArray")
-                                    return ((JArray)dataValue).ToObject<double[,]>();
+                                if (firstItem.GetType().Name == "JArray")
+                                    return array.ToObject<double[,]>();
                                 else
-                                    return ((JArray)dataValue).ToObject<double[]>();
+                                    return array.ToObject<double[]>();
                             }
                             else
                                 return new double[0];
@@ -134,16 +134,16 @@ namespace Garrolor.MCI
 
                         // A null dataValue reaches this point and fails on GetType first, while
                         // other types throw inside ChangeType.
-                        return System.Convert.ChangeType(dataValue, TypeCode.Double); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Double);
                     case DataTypes.String:
-                        return System.Convert.ChangeType(dataValue, TypeCode.String); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.String);
                     case DataTypes.DateTime:
                         // Strings are parsed with the current culture.
-                        return System.Convert.ChangeType(dataValue, TypeCode.DateTime); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.DateTime);
                     case DataTypes.Boolean:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Boolean); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Boolean);
                     default:
-                        return System.Convert.ChangeType(dataValue, TypeCode.Object); ;
+                        return System.Convert.ChangeType(dataValue, TypeCode.Object);
                 }
             }
     }

@@ -26,8 +26,8 @@ namespace Garrolor.MCI
 
         private Dictionary<string, JToken> methodCallJsonData = new Dictionary<string, JToken>();
 
-        PropertyState property = null;
-        PropertyState sproperty = null;
+        PropertyState dataProperty = null;
+        PropertyState echoProperty = null;
 
         private int exampleDataCounter = 1;
         PropertyState exampleArray = null;
@@ -179,8 +179,8 @@ namespace Garrolor.MCI
                 }
                 #region Demo device #1
                 mciNode = new BaseObjectState(null);
-                NodeId exampleroot = ModelUtils.ConstructIdForSegment("MCI", NamespaceIndex);
-                mciNode.NodeId = exampleroot;
+                NodeId mciRoot = ModelUtils.ConstructIdForSegment("MCI", NamespaceIndex);
+                mciNode.NodeId = mciRoot;
                 mciNode.BrowseName = new QualifiedName("MCI", NamespaceIndex);
                 mciNode.DisplayName = mciNode.BrowseName.Name;
                 mciNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
@@ -189,7 +189,7 @@ namespace Garrolor.MCI
                 mciNode.AddReference(Opc.Ua.ReferenceTypeIds.Organizes, true, Opc.Ua.ObjectIds.ObjectsFolder);
                 // Forward Organizes reference from the Objects folder, pairing the inverse
                 // reference on mciNode. With both, clients can browse from either side.
-                references.Add(new NodeStateReference(Opc.Ua.ReferenceTypeIds.Organizes, false, exampleroot));
+                references.Add(new NodeStateReference(Opc.Ua.ReferenceTypeIds.Organizes, false, mciRoot));
 
                 AddPredefinedNode(SystemContext, mciNode);
 
@@ -199,19 +199,19 @@ namespace Garrolor.MCI
                 exampleNode.DisplayName = exampleNode.BrowseName.Name;
                 exampleNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
 
-                property = new PropertyState(exampleNode);                
-                property.NodeId = new NodeId("Data", NamespaceIndex);
-                property.BrowseName = new QualifiedName("Data", NamespaceIndex);
-                property.DisplayName = property.BrowseName.Name;
-                property.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
-                property.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;                
-                property.DataType = DataTypeIds.Int32;
-                property.AccessLevel = AccessLevels.CurrentReadOrWrite;
-                property.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
-                property.ValueRank = ValueRanks.Scalar;
-                property.Value = 1;
+                dataProperty = new PropertyState(exampleNode);                
+                dataProperty.NodeId = new NodeId("Data", NamespaceIndex);
+                dataProperty.BrowseName = new QualifiedName("Data", NamespaceIndex);
+                dataProperty.DisplayName = dataProperty.BrowseName.Name;
+                dataProperty.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
+                dataProperty.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;                
+                dataProperty.DataType = DataTypeIds.Int32;
+                dataProperty.AccessLevel = AccessLevels.CurrentReadOrWrite;
+                dataProperty.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
+                dataProperty.ValueRank = ValueRanks.Scalar;
+                dataProperty.Value = 1;
 
-                exampleNode.AddChild(property);
+                exampleNode.AddChild(dataProperty);
 
                 exampleArray = new PropertyState(exampleNode);
                 exampleArray.NodeId = new NodeId("ExampleArray", NamespaceIndex);
@@ -234,36 +234,33 @@ namespace Garrolor.MCI
                 exampleArray.Value = testArray;
                 exampleNode.AddChild(exampleArray);
 
-                sproperty = new PropertyState(exampleNode);
-                sproperty.NodeId = new NodeId("Echo", NamespaceIndex);
-                sproperty.BrowseName = new QualifiedName("Echo", NamespaceIndex);
-                sproperty.DisplayName = sproperty.BrowseName.Name;
-                sproperty.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
-                sproperty.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
-                sproperty.DataType = DataTypeIds.String;
-                sproperty.AccessLevel = AccessLevels.CurrentReadOrWrite;
-                sproperty.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
-                sproperty.ValueRank = ValueRanks.Scalar;
+                echoProperty = new PropertyState(exampleNode);
+                echoProperty.NodeId = new NodeId("Echo", NamespaceIndex);
+                echoProperty.BrowseName = new QualifiedName("Echo", NamespaceIndex);
+                echoProperty.DisplayName = echoProperty.BrowseName.Name;
+                echoProperty.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
+                echoProperty.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
+                echoProperty.DataType = DataTypeIds.String;
+                echoProperty.AccessLevel = AccessLevels.CurrentReadOrWrite;
+                echoProperty.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
+                echoProperty.ValueRank = ValueRanks.Scalar;
                 // "Echo" contains no "Run_", so writes here are stored but never start a command.
-                sproperty.OnWriteValue = OnWritePropertyTagValue;
-                sproperty.Value = "Prop/State";
+                echoProperty.OnWriteValue = OnWritePropertyTagValue;
+                echoProperty.Value = "Prop/State";
 
-                exampleNode.AddChild(sproperty);
+                exampleNode.AddChild(echoProperty);
 
-                DataItemState dproperty = null;
+                DataItemState exampleVariable = new DataItemState(exampleNode);
 
-                DataItemState uproperty = new DataItemState(exampleNode);
-
-                uproperty.DataType = DataTypeIds.Int32;
-                dproperty = uproperty;
-                dproperty.SymbolicName = "exampleVariable";
-                dproperty.Create(SystemContext, null, new QualifiedName("exampleVariable", NamespaceIndex), null, true);
-                dproperty.AccessLevel = AccessLevels.CurrentReadOrWrite;
-                dproperty.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
+                exampleVariable.DataType = DataTypeIds.Int32;
+                exampleVariable.SymbolicName = "exampleVariable";
+                exampleVariable.Create(SystemContext, null, new QualifiedName("exampleVariable", NamespaceIndex), null, true);
+                exampleVariable.AccessLevel = AccessLevels.CurrentReadOrWrite;
+                exampleVariable.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
                 // Writes to this variable are accepted as they arrive and report Good.
-                dproperty.OnSimpleWriteValue = this.OnWriteTagValue;
-                uproperty.DataType = DataTypeIds.Int32;
-                exampleNode.AddChild(dproperty);
+                exampleVariable.OnSimpleWriteValue = this.OnWriteTagValue;
+                exampleVariable.DataType = DataTypeIds.Int32;
+                exampleNode.AddChild(exampleVariable);
 
                 mciNode.AddChild(exampleNode);
 
@@ -291,8 +288,8 @@ namespace Garrolor.MCI
 
                     JObject tempDbirthJson = JObject.Parse(File.ReadAllText(dbirthJsonFileLocation));
 
-                    //Step 1) Need to go through all available metrics then determine if
-                    //metric is Property or Command
+                    // Go through all available metrics and determine whether each one is a
+                    // property or a command.
                     MciOpcMetrics mciOpcMetricsMasterList = new MciOpcMetrics();
                     mciOpcMetricsMasterList.DeviceName = tempJsonDeviceName;
                     mciOpcMetricsMasterList.TypeOfMetric = MetricCategories.MetricType.Property;
@@ -328,8 +325,7 @@ namespace Garrolor.MCI
                         int datatype = int.Parse(tempMetric["datatype"].ToString());
                         JToken value = tempMetric["value"];
                         var valueObject = value.ToObject<object>();
-                        // Template data type
-                        if (datatype == 19)
+                        if (datatype == (int)MCIDataType.MciTemplate)
                         {
                             MciOpcTemplateMetric mciOpcTemplateMetric = new MciOpcTemplateMetric();
                             mciOpcTemplateMetric.Name = name;
@@ -399,7 +395,7 @@ namespace Garrolor.MCI
             exampleNode.AddChild(m_stateNode);
 
             #endregion
-            #region Method Horizontal Switch
+            #region Start Method
 
             MethodState start = new MethodState(exampleNode);
 
@@ -446,7 +442,7 @@ namespace Garrolor.MCI
         /// </summary>
         private void createExampleMethod2()
         {
-            #region Method Horizontal Switch
+            #region ExampleMethod2
 
             MethodState start = new MethodState(exampleNode);
 
@@ -519,23 +515,23 @@ namespace Garrolor.MCI
 
             // One argument per command metric, in list order. OnCommandMethodCall maps values back
             // by this position. An empty list gives a method with no arguments.
-            Argument[] temp = new Argument[command.metrics.Count];
+            Argument[] arguments = new Argument[command.metrics.Count];
 
             int ii = 0;
             foreach (MciCommand comm in command.metrics)
             {
 
-                temp[ii] = new Argument();
-                temp[ii].Name = comm.name + "_arg";
-                temp[ii].Description = comm.name + " Command Argument";
+                arguments[ii] = new Argument();
+                arguments[ii].Name = comm.name + "_arg";
+                arguments[ii].Description = comm.name + " Command Argument";
                 // Type and rank come from the Sparkplug datatype, as for the matching property
                 // node.
-                temp[ii].DataType = MciOpcConverters.GetOpcDataTypeFromSparkplug(comm.datatype);
-                temp[ii].ValueRank = MciOpcConverters.ValueRank(comm.datatype);
+                arguments[ii].DataType = MciOpcConverters.GetOpcDataTypeFromSparkplug(comm.datatype);
+                arguments[ii].ValueRank = MciOpcConverters.ValueRank(comm.datatype);
                 ii += 1;
             }
 
-            createMethod.InputArguments.Value = temp;
+            createMethod.InputArguments.Value = arguments;
 
             #endregion
 
@@ -557,16 +553,14 @@ namespace Garrolor.MCI
             string metricName = method.BrowseName.Name.Replace("_Method", "");
 
             // get the parent's node
-            Opc.Ua.MethodState currentMethod = method;
-            if (currentMethod.Parent != null)
+            if (method.Parent != null)
             {
                 MciCommandMetrics command = new MciCommandMetrics();
                 command.metrics = new List<MciCommand>();
 
                 int idx = 0;
-                foreach (object temp in inputArguments)
+                foreach (object inputValue in inputArguments)
                 {
-                    object val = temp;
                     // Input values are matched to declared arguments by position. This relies on
                     // createMethod keeping the order of command.metrics.
                     Opc.Ua.Argument arg = method.InputArguments.Value[idx];
@@ -576,32 +570,29 @@ namespace Garrolor.MCI
                     // The datatype sent here is the OPC UA numeric identifier of the argument
                     // type, for example 6 for Int32. Convert.ToInt32 needs the identifier to be
                     // numeric.
-                    object dataType = arg.DataType.Identifier;
-
                     //  Add as a command back.  this uses a custom command class instead of the base shared class
-                    command.metrics.Add(new MciCommand() { name = argName, value = val, datatype = Convert.ToInt32(dataType) });
+                    command.metrics.Add(new MciCommand() { name = argName, value = inputValue, datatype = Convert.ToInt32(arg.DataType.Identifier) });
 
                     idx++;
                 }
 
-                NodeState templateParentNode = currentMethod.Parent;
-                Opc.Ua.BaseObjectState tNode = (Opc.Ua.BaseObjectState)templateParentNode;
+                Opc.Ua.BaseObjectState deviceNode = (Opc.Ua.BaseObjectState)method.Parent;
 
                 // Walk up until the parent is the "MCI" root. The node reached is the device node
                 // that deviceStructure made, and its name is the device the command goes to. Every
                 // ancestor on the way must be a BaseObjectState, or the cast throws.
-                while (tNode.Parent.BrowseName.Name != "MCI")
+                while (deviceNode.Parent.BrowseName.Name != "MCI")
                 {
-                    tNode = (Opc.Ua.BaseObjectState)tNode.Parent;
+                    deviceNode = (Opc.Ua.BaseObjectState)deviceNode.Parent;
                 }
                 // A simple command's method sends its one argument, as a write to its property does.
-                if (mciCommandToOpcNode.TryGetValue(tNode.BrowseName.Name + "." + metricName, out PropertyState simpleCommand))
+                if (mciCommandToOpcNode.TryGetValue(deviceNode.BrowseName.Name + "." + metricName, out PropertyState simpleCommand))
                 {
                     runSimpleCommand(context, simpleCommand, inputArguments[0]);
                 }
                 else
                 {
-                    MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, metricName, command, MciOpcConverters.ConvertDataValue);
+                    MciMqtt.MciMqtt.SendTemplateCommand(deviceNode.BrowseName.Name, metricName, command, MciOpcConverters.ConvertDataValue);
                 }
             }
             // Good is returned even when the method has no parent and nothing is sent.
@@ -669,11 +660,10 @@ namespace Garrolor.MCI
         /// </summary>
         public void UpdateExampleData()
         {
-            property.Value = exampleDataCounter++;
-            property.ClearChangeMasks(SystemContext, true);
+            dataProperty.Value = exampleDataCounter++;
+            dataProperty.ClearChangeMasks(SystemContext, true);
 
-            object currentData = exampleArray.Value;
-            double[,] dataList = (double[,])currentData;
+            double[,] dataList = (double[,])exampleArray.Value;
             // The old array is changed in place before the copy, so the increment carries into the
             // new array.
             dataList[0, 1] += 10;
@@ -694,7 +684,6 @@ namespace Garrolor.MCI
 
             for (int i = 0; i < newRow.Length; i++)
             {
-                int j = tempArray.GetLength(1) - 1 + i;
                 tempArray[tempArray.GetLength(0) - 1, i] = newRow[i];
             }
 
@@ -716,7 +705,7 @@ namespace Garrolor.MCI
 
             if (mciPropertyToOpcNode.ContainsKey(merge))
             {
-                PropertyState node = mciPropertyToOpcNode[deviceName + "." + metricName];
+                PropertyState node = mciPropertyToOpcNode[merge];
 
                 System.Diagnostics.Debug.WriteLine("SetPropertyValue: " + merge);
                 if (metricName == "State")
@@ -724,21 +713,19 @@ namespace Garrolor.MCI
                     System.Diagnostics.Debug.WriteLine("SetPropertyValue: " + merge);
                 }
 
-                NodeId dataType = node.DataType;
                 // The value is converted as a scalar whatever the node's rank. The cast needs a
                 // numeric data type identifier.
-                dynamic tempValue = MciOpcConverters.ConvertDataValue(value, (uint)dataType.Identifier, ValueRanks.Scalar);               
+                dynamic tempValue = MciOpcConverters.ConvertDataValue(value, (uint)node.DataType.Identifier, ValueRanks.Scalar);               
                 node.Value = tempValue;
                 
                 // An array result must be two-dimensional for the dimension update below. A null
                 // result throws here.
                 if (node.Value.GetType().IsArray)
                 {
-                    PropertyState newArray = node;
                     List<uint> arrayDimensions = new List<uint>();
                     arrayDimensions.Add((uint)tempValue.GetLength(0));
                     arrayDimensions.Add((uint)tempValue.GetLength(1));
-                    newArray.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
+                    node.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
                 }
                 Debug.WriteLine("SetPropertyValue: " + String.Format("{0}", node.Value));
 
@@ -757,20 +744,19 @@ namespace Garrolor.MCI
 
             if (mciTemplateMetricToOpcNode.ContainsKey(merge))
             {
-                PropertyState node = mciTemplateMetricToOpcNode[deviceName + "." + metricName + "." + propertyName];
+                PropertyState node = mciTemplateMetricToOpcNode[merge];
 
                 System.Diagnostics.Debug.WriteLine("SetPropertyValue: " + merge);
 
-                dynamic tempValue2 = MciOpcConverters.ConvertDataValue(value, (uint)node.DataType.Identifier, ValueRanks.Scalar);
-                node.Value = tempValue2;
+                dynamic tempValue = MciOpcConverters.ConvertDataValue(value, (uint)node.DataType.Identifier, ValueRanks.Scalar);
+                node.Value = tempValue;
 
                 if (node.Value.GetType().IsArray)
                 {
-                    PropertyState newArray = node;
                     List<uint> arrayDimensions = new List<uint>();
-                    arrayDimensions.Add((uint)tempValue2.GetLength(0));
-                    arrayDimensions.Add((uint)tempValue2.GetLength(1));
-                    newArray.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
+                    arrayDimensions.Add((uint)tempValue.GetLength(0));
+                    arrayDimensions.Add((uint)tempValue.GetLength(1));
+                    node.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
                 }
                 Debug.WriteLine("SetPropertyValue: " + String.Format("{0}", node.Value));
 
@@ -796,8 +782,7 @@ namespace Garrolor.MCI
                 deviceNode = new BaseObjectState(mciNode);
                 // The device NodeId comes from the device name, so device names must differ from
                 // each other and from other segment names such as "MCI".
-                NodeId tempexampleroot = ModelUtils.ConstructIdForSegment(deviceName, NamespaceIndex);
-                deviceNode.NodeId = tempexampleroot;
+                deviceNode.NodeId = ModelUtils.ConstructIdForSegment(deviceName, NamespaceIndex);
                 deviceNode.BrowseName = new QualifiedName(deviceName, NamespaceIndex);
                 deviceNode.DisplayName = deviceNode.BrowseName.Name;
                 deviceNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
@@ -818,8 +803,7 @@ namespace Garrolor.MCI
             {
                 string propName = deviceName + "-Properties";
                 Opc.Ua.BaseObjectState propertiesNode = new BaseObjectState(deviceNode);
-                NodeId propertyId = ModelUtils.ConstructIdForSegment(propName, NamespaceIndex);
-                propertiesNode.NodeId = propertyId;
+                propertiesNode.NodeId = ModelUtils.ConstructIdForSegment(propName, NamespaceIndex);
                 propertiesNode.BrowseName = new QualifiedName(propName, NamespaceIndex);
                 propertiesNode.DisplayName = propertiesNode.BrowseName.Name;
                 propertiesNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.FolderType;
@@ -830,11 +814,10 @@ namespace Garrolor.MCI
             //Test for commands attachment
             if (!mciDeviceCommandsToOpcNode.ContainsKey(deviceName))
             {
-                string propName = deviceName + "-Commands";
+                string commandsName = deviceName + "-Commands";
                 Opc.Ua.BaseObjectState commandsNode = new BaseObjectState(deviceNode);
-                NodeId propertyId = ModelUtils.ConstructIdForSegment(propName, NamespaceIndex);
-                commandsNode.NodeId = propertyId;
-                commandsNode.BrowseName = new QualifiedName(propName, NamespaceIndex);
+                commandsNode.NodeId = ModelUtils.ConstructIdForSegment(commandsName, NamespaceIndex);
+                commandsNode.BrowseName = new QualifiedName(commandsName, NamespaceIndex);
                 commandsNode.DisplayName = commandsNode.BrowseName.Name;
                 commandsNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.FolderType;
                 deviceNode.AddChild(commandsNode);
@@ -901,11 +884,10 @@ namespace Garrolor.MCI
                     // throw at GetLength(1).
                     if (currentNode.Value.GetType().IsArray)
                     {
-                        PropertyState newArray = currentNode;
                         List<uint> arrayDimensions = new List<uint>();
                         arrayDimensions.Add((uint)currentValue.GetLength(0));
                         arrayDimensions.Add((uint)currentValue.GetLength(1));
-                        newArray.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
+                        currentNode.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
                     }
                     // Only command nodes are writable. Properties keep the default access level.
                     if (mciOpcMetric.TypeOfMetric == MetricCategories.MetricType.Command)
@@ -976,15 +958,14 @@ namespace Garrolor.MCI
         private void runSimpleCommand(ISystemContext context, NodeState node, object value)
         {         
             Opc.Ua.PropertyState currentPropertyNode = (PropertyState)node;
-            Opc.Ua.NodeState tNode = currentPropertyNode.Parent;
-            Opc.Ua.BaseObjectState templateParent = (Opc.Ua.BaseObjectState)tNode;
+            Opc.Ua.BaseObjectState deviceNode = (Opc.Ua.BaseObjectState)currentPropertyNode.Parent;
 
-            while (templateParent.Parent.BrowseName.Name != "MCI")
+            while (deviceNode.Parent.BrowseName.Name != "MCI")
             {
-                templateParent = (Opc.Ua.BaseObjectState)templateParent.Parent;
+                deviceNode = (Opc.Ua.BaseObjectState)deviceNode.Parent;
             }
             // The cast needs a numeric data type identifier on the node.
-            MciMqtt.MciMqtt.SendSimpleCommand(templateParent.BrowseName.Name, currentPropertyNode.BrowseName.Name, (uint)currentPropertyNode.DataType.Identifier, value);
+            MciMqtt.MciMqtt.SendSimpleCommand(deviceNode.BrowseName.Name, currentPropertyNode.BrowseName.Name, (uint)currentPropertyNode.DataType.Identifier, value);
         }
         /// <summary>
         /// Builds one template command from the current values of every sibling of the Run_ flag,
@@ -1008,22 +989,20 @@ namespace Garrolor.MCI
                     // The Run_ flag itself is not part of the payload.
                     if (currentNode.BrowseName.Name.Contains("Run_") == false)
                     {
-                        object value = currentNode.Value;
-                        command.metrics.Add(new MciCommand() { name = currentNode.BrowseName.Name.ToString(), value = value, datatype = Convert.ToInt32(currentNode.DataType.Identifier) });
-                        Debug.WriteLine(string.Format("Command {0}: {1} = {2}", currentPropertyNode.Parent.BrowseName, currentNode.BrowseName, value));
+                        command.metrics.Add(new MciCommand() { name = currentNode.BrowseName.Name, value = currentNode.Value, datatype = Convert.ToInt32(currentNode.DataType.Identifier) });
+                        Debug.WriteLine(string.Format("Command {0}: {1} = {2}", currentPropertyNode.Parent.BrowseName, currentNode.BrowseName, currentNode.Value));
                     }
                 }
-                NodeState templateParentNode = currentPropertyNode.Parent;
-                Opc.Ua.BaseObjectState tNode = (Opc.Ua.BaseObjectState)templateParentNode;
+                Opc.Ua.BaseObjectState deviceNode = (Opc.Ua.BaseObjectState)currentPropertyNode.Parent;
 
                 // Same walk as in OnCommandMethodCall: stop at the child of "MCI", which is the
                 // device node.
-                while (tNode.Parent.BrowseName.Name != "MCI")
+                while (deviceNode.Parent.BrowseName.Name != "MCI")
                 {
-                    tNode = (Opc.Ua.BaseObjectState)tNode.Parent;
+                    deviceNode = (Opc.Ua.BaseObjectState)deviceNode.Parent;
                 }
                 // The template name is the parent of the Run_ flag, not the Commands folder.
-                MciMqtt.MciMqtt.SendTemplateCommand(tNode.BrowseName.Name, currentPropertyNode.Parent.BrowseName.Name, command, MciOpcConverters.ConvertDataValue);
+                MciMqtt.MciMqtt.SendTemplateCommand(deviceNode.BrowseName.Name, currentPropertyNode.Parent.BrowseName.Name, command, MciOpcConverters.ConvertDataValue);
             }
         }
 
@@ -1072,8 +1051,7 @@ namespace Garrolor.MCI
             {
                 templateNode = new BaseObjectState(currentDeviceNode);
                 
-                NodeId templateId = ModelUtils.ConstructIdForSegment(mciOpcMetrics.Name, NamespaceIndex);
-                templateNode.NodeId = templateId;
+                templateNode.NodeId = ModelUtils.ConstructIdForSegment(mciOpcMetrics.Name, NamespaceIndex);
                 templateNode.BrowseName = new QualifiedName(mciOpcMetrics.Name, NamespaceIndex);
                 templateNode.DisplayName = templateNode.BrowseName.Name;
                 templateNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
@@ -1092,7 +1070,7 @@ namespace Garrolor.MCI
             command.Name = mciOpcMetrics.Name;
             command.metrics = new List<MciCommand>();
 
-            #region Normal Metrcs and Commands within a Template
+            #region Normal Metrics and Commands within a Template
             foreach (MciOpcMetric metric in mciOpcMetrics.Metrics)
             {    
                 string tempMerge = mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name + "." + metric.Name;
@@ -1122,11 +1100,10 @@ namespace Garrolor.MCI
 
                     if (currentNode.Value.GetType().IsArray)
                     {
-                        PropertyState newArray = currentNode;
                         List<uint> arrayDimensions = new List<uint>();
                         arrayDimensions.Add((uint)currentValue.GetLength(0));
                         arrayDimensions.Add((uint)currentValue.GetLength(1));
-                        newArray.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
+                        currentNode.ArrayDimensions = new Opc.Ua.ReadOnlyList<uint>(arrayDimensions);
                     }
 
 
@@ -1156,24 +1133,22 @@ namespace Garrolor.MCI
             if (newCommand)
             {
                 PropertyState runState = new PropertyState(templateNode);
-                string commandName = "RunCommand";
 
                 // The lookup key ends in "RunCommand", while the browse name and NodeId are
                 // "Run_<template>". A template update that uses propertyName "RunCommand" reaches
                 // this node. OnWritePropertyTagValue matches on the "Run_" browse name.
-                string mergeName = mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name + "." + "RunCommand";
+                string mergeName = mciOpcMetrics.DeviceName + "." + mciOpcMetrics.Name + ".RunCommand";
 
                 runState.NodeId = new NodeId("Run_" + mciOpcMetrics.Name, NamespaceIndex);
                 runState.BrowseName = new QualifiedName("Run_" + mciOpcMetrics.Name, NamespaceIndex);
-                runState.DisplayName = commandName;
+                runState.DisplayName = "RunCommand";
 
                 runState.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
                 runState.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
 
-                // Namespace 0 id 1 is the Boolean data type. -1 below is the scalar value rank.
-                runState.DataType = new NodeId(1);
+                runState.DataType = DataTypes.Boolean;
                 runState.Value = false;
-                runState.ValueRank = -1;
+                runState.ValueRank = ValueRanks.Scalar;
                 runState.AccessLevel = AccessLevels.CurrentReadOrWrite;
                 runState.UserAccessLevel = AccessLevels.CurrentReadOrWrite;
                 templateNode.AddChild(runState);
@@ -1191,41 +1166,40 @@ namespace Garrolor.MCI
         }
         public void AddNew()
         {
-            Opc.Ua.BaseObjectState exampleNode2 = new BaseObjectState(mciNode);
-            NodeId tempexampleroot2 = ModelUtils.ConstructIdForSegment("NDATA", NamespaceIndex);
-            exampleNode2.NodeId = tempexampleroot2;
-            exampleNode2.BrowseName = new QualifiedName("NDATA", NamespaceIndex);
-            exampleNode2.DisplayName = exampleNode2.BrowseName.Name;
-            exampleNode2.TypeDefinitionId = Opc.Ua.ObjectTypeIds.FolderType;
+            Opc.Ua.BaseObjectState ndataNode = new BaseObjectState(mciNode);
+            ndataNode.NodeId = ModelUtils.ConstructIdForSegment("NDATA", NamespaceIndex);
+            ndataNode.BrowseName = new QualifiedName("NDATA", NamespaceIndex);
+            ndataNode.DisplayName = ndataNode.BrowseName.Name;
+            ndataNode.TypeDefinitionId = Opc.Ua.ObjectTypeIds.FolderType;
 
             // IMPORTANT...add reference to the root of the example address space
-            exampleNode2.AddReference(Opc.Ua.ReferenceTypeIds.Organizes, true, Opc.Ua.ObjectIds.ObjectsFolder);
-            mciNode.AddChild(exampleNode2);
+            ndataNode.AddReference(Opc.Ua.ReferenceTypeIds.Organizes, true, Opc.Ua.ObjectIds.ObjectsFolder);
+            mciNode.AddChild(ndataNode);
 
-            AddPredefinedNode(SystemContext, exampleNode2);
+            AddPredefinedNode(SystemContext, ndataNode);
 
             //Add a children to the nodes.
 
-            Opc.Ua.BaseObjectState exampleNode5 = new BaseObjectState(null);
-            exampleNode5.NodeId = new NodeId("Example2", NamespaceIndex);
-            exampleNode5.BrowseName = new QualifiedName("Example2", NamespaceIndex);
-            exampleNode5.DisplayName = exampleNode5.BrowseName.Name;
-            exampleNode5.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
+            Opc.Ua.BaseObjectState example2Node = new BaseObjectState(null);
+            example2Node.NodeId = new NodeId("Example2", NamespaceIndex);
+            example2Node.BrowseName = new QualifiedName("Example2", NamespaceIndex);
+            example2Node.DisplayName = example2Node.BrowseName.Name;
+            example2Node.TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType;
 
-            PropertyState property2 = new PropertyState(exampleNode5);
-            property2.NodeId = new NodeId("Data2", NamespaceIndex);
-            property2.BrowseName = new QualifiedName("Data2", NamespaceIndex);
-            property2.DisplayName = property2.BrowseName.Name;
-            property2.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
-            property2.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
-            property2.DataType = DataTypeIds.Int32;
-            property2.Value = 123;
+            PropertyState data2Property = new PropertyState(example2Node);
+            data2Property.NodeId = new NodeId("Data2", NamespaceIndex);
+            data2Property.BrowseName = new QualifiedName("Data2", NamespaceIndex);
+            data2Property.DisplayName = data2Property.BrowseName.Name;
+            data2Property.TypeDefinitionId = Opc.Ua.VariableTypeIds.PropertyType;
+            data2Property.ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty;
+            data2Property.DataType = DataTypeIds.Int32;
+            data2Property.Value = 123;
 
-            exampleNode5.AddChild(property2);
+            example2Node.AddChild(data2Property);
 
-            exampleNode2.AddChild(exampleNode5);
+            ndataNode.AddChild(example2Node);
 
-            AddPredefinedNode(SystemContext, exampleNode5);
+            AddPredefinedNode(SystemContext, example2Node);
         }
         public override void DeleteAddressSpace()
         {
@@ -1254,7 +1228,7 @@ namespace Garrolor.MCI
         public void UpdateTag(string blockId, string tagId, float value)
         {
             UnderlyingSystemBlock block = m_system.FindBlock(blockId);
-            uint status = block.WriteTagValue(tagId, value);
+            block.WriteTagValue(tagId, value);
         }
     }
 }
