@@ -45,7 +45,7 @@ namespace MciMqtt
         public static string DbirthTopic = "LanreFen1.0/+/DBIRTH/#";
 
 
-        public static BlockingCollection<MqttApplicationMessage> RecievedQueue = new BlockingCollection<MqttApplicationMessage>();
+        public static BlockingCollection<MqttApplicationMessage> ReceivedQueue = new BlockingCollection<MqttApplicationMessage>();
         public static IManagedMqttClient mqttClient;
         public static Thread MessageQueueThread = null;
         public static Action OnEndofMeasurementRoutine = null;
@@ -57,7 +57,7 @@ namespace MciMqtt
             while (true)
             {
                 MqttApplicationMessage msg;
-                if (!RecievedQueue.TryTake(out msg, Timeout.Infinite))
+                if (!ReceivedQueue.TryTake(out msg, Timeout.Infinite))
                 {
                     return;
                 }
@@ -213,7 +213,7 @@ namespace MciMqtt
         static Task OnClientMessageReceivedCallback(MqttApplicationMessageReceivedEventArgs arg)
         {
             var payload = arg.ApplicationMessage.PayloadSegment;
-            RecievedQueue.Add(arg.ApplicationMessage);
+            ReceivedQueue.Add(arg.ApplicationMessage);
             return Task.CompletedTask;
         }
         /// <summary>
@@ -336,7 +336,7 @@ namespace MciMqtt
         }
         public static void Shutdown()
         {
-            RecievedQueue.CompleteAdding();
+            ReceivedQueue.CompleteAdding();
             if (mqttClient != null)
             {
                 disconnectFromBroker().Wait();
@@ -528,7 +528,7 @@ namespace MciMqtt
             log.Add("Reading Certificate...");
             try
             {
-                var cert = ReadCertificate(CertificatePath);
+                var cert = ReadCertificate(path);
                 log.Add("Done Reading Certificate");
                 log.Add("Certificate Info: ");
                 log.Add("-----------------------------------------------");

@@ -49,7 +49,7 @@ namespace MciMqtt
         public static string DdataTopic = "LanreFen1.0/+/DDATA/#";
         public static string DbirthTopic = "LanreFen1.0/+/DBIRTH/#";
 
-        public static BlockingCollection<MqttApplicationMessage> RecievedQueue = new BlockingCollection<MqttApplicationMessage>();
+        public static BlockingCollection<MqttApplicationMessage> ReceivedQueue = new BlockingCollection<MqttApplicationMessage>();
         public static Thread MessageQueueThread = null;
 
         public static Action OnEndofMeasurementRoutine = null;
@@ -63,7 +63,7 @@ namespace MciMqtt
                 MqttApplicationMessage nextMessage;
                 try
                 {
-                    nextMessage = RecievedQueue.Take();
+                    nextMessage = ReceivedQueue.Take();
                 }
                 catch (InvalidOperationException)
                 {
@@ -73,8 +73,8 @@ namespace MciMqtt
                 // goes on with the next one.
                 try
                 {
-                    string JSON = Encoding.UTF8.GetString(nextMessage.Payload);
-                    JToken payload = JsonConvert.DeserializeObject<JToken>(JSON);
+                    string json = Encoding.UTF8.GetString(nextMessage.Payload);
+                    JToken payload = JsonConvert.DeserializeObject<JToken>(json);
 
                     if(payload["metrics"].Count() == 1)
                     {
@@ -86,9 +86,9 @@ namespace MciMqtt
                     }
 
                     log.Add(nextMessage.Topic);
-                    log.Add(JSON);
+                    log.Add(json);
 
-                    NewMessage(nextMessage.Topic, payload, JSON);
+                    NewMessage(nextMessage.Topic, payload, json);
                 }
                 catch (Exception ex)
                 {
@@ -103,7 +103,7 @@ namespace MciMqtt
         {
             //This method returns before all queued messages are processed.
             //It is critical to not block it
-            RecievedQueue.Add(arg.ApplicationMessage);
+            ReceivedQueue.Add(arg.ApplicationMessage);
 
             return Task.CompletedTask;
         }
@@ -248,7 +248,7 @@ namespace MciMqtt
         public static void Shutdown()
         {
             isRunning = false;
-            RecievedQueue.CompleteAdding();
+            ReceivedQueue.CompleteAdding();
             // A connection that failed before the client was created leaves nothing to stop.
             if (mqttClient != null)
             {
@@ -464,7 +464,7 @@ namespace MciMqtt
     
 
 
-        #region MQTT Client Attempts to delete
+        #region MQTT Client - Core Handling
 
        
         private static Task OnClientConnectedCallback(MqttClientConnectedEventArgs arg)
@@ -500,7 +500,7 @@ namespace MciMqtt
             log.Add("Reading Certificate...");
             try
             {
-                var brokerCert = ReadCertificate(CertificatePath);
+                var brokerCert = ReadCertificate(path);
                 log.Add("Done Reading Certificate");
                 
                 log.Add("Certificate Info: ");

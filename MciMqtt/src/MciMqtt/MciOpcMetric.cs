@@ -77,7 +77,7 @@ namespace MciMqtt
 
         private static void Configure()
         {
-            NLog.Config.LoggingConfiguration logcongif = new NLog.Config.LoggingConfiguration();
+            NLog.Config.LoggingConfiguration logConfig = new NLog.Config.LoggingConfiguration();
 
             // Create targets and add them to the configuration 
             NLog.Targets.FileTarget logfile = new NLog.Targets.FileTarget("logfile")
@@ -89,8 +89,8 @@ namespace MciMqtt
                 ArchiveAboveSize = 1000000
             };
 
-            logcongif.AddRule(NLog.LogLevel.Trace, NLog.LogLevel.Fatal, logfile, "*");
-            NLog.LogManager.Configuration = logcongif;
+            logConfig.AddRule(NLog.LogLevel.Trace, NLog.LogLevel.Fatal, logfile, "*");
+            NLog.LogManager.Configuration = logConfig;
         }
 
     }
