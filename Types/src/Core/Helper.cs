@@ -15,7 +15,7 @@ namespace Core
 
         public static double GetEpochTimeMsecAsDouble()
         {
-            return (double)GetEpochTimeMsec();
+            return GetEpochTimeMsec();
         }
 
         /// <summary>

@@ -216,10 +216,10 @@ namespace Core
                                 .Build();
 
                 // initialize callbacks
-                mqttClient.ConnectedAsync += new Func<MqttClientConnectedEventArgs, Task>(this.OnClientConnectedCallback);
-                mqttClient.ConnectingFailedAsync += new Func<ConnectingFailedEventArgs, Task>(this.OnClientConnectingFailedCallback);
-                mqttClient.DisconnectedAsync += new Func<MqttClientDisconnectedEventArgs, Task>(this.OnClientDisconnectedCallback);
-                mqttClient.ApplicationMessageReceivedAsync += new Func<MqttApplicationMessageReceivedEventArgs, Task>(this.OnClientMessageReceivedCallback);
+                mqttClient.ConnectedAsync += this.OnClientConnectedCallback;
+                mqttClient.ConnectingFailedAsync += this.OnClientConnectingFailedCallback;
+                mqttClient.DisconnectedAsync += this.OnClientDisconnectedCallback;
+                mqttClient.ApplicationMessageReceivedAsync += this.OnClientMessageReceivedCallback;
 
                 // apply default subscriptions
                 foreach (var topic in this.subscriptionTopics)

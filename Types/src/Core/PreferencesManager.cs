@@ -94,17 +94,15 @@ namespace Core
             checkFunctionDictionary.Add("USEEXTENDEDMETRICNAMES", checkFunctions.checkTrueOrFalse);
 
             //check if something is missing from preference file.
-            System.Collections.Generic.IEnumerable<System.Reflection.PropertyInfo> properties2 = typeof(SparkPreferences).GetProperties();
+            IEnumerable<PropertyInfo> properties = typeof(SparkPreferences).GetProperties();
             strError = string.Empty;
-            foreach (PropertyInfo property in properties2)
+            foreach (PropertyInfo property in properties)
             {
-                string name = property.Name;
                 object propValue = property.GetValue(prefs);
                 var subProperties = propValue.GetType().GetProperties();
 
                 foreach (var subItem in subProperties)
                 {
-                    string subItemName = subItem.Name;
                     object subItemValue = subItem.GetValue(propValue);
                     // Names are matched case-insensitively by upper-casing, so "groupId" and
                     // "GROUPID" hit the same entry, while "GROUP_ID" needs the underscore to
@@ -125,7 +123,7 @@ namespace Core
                         }
                         // Ticks the option off the required list. Only options that exist and have
                         // a validator are ticked, whether or not their value passed.
-                        propsToFind.Remove(subItemName.ToUpper());
+                        propsToFind.Remove(subItem.Name.ToUpper());
                     }
                 }
             }
@@ -206,8 +204,7 @@ namespace Core
                 {
                     json = sr.ReadToEnd();
                 }
-                SparkPreferences sparkPreferences = Newtonsoft.Json.JsonConvert.DeserializeObject<SparkPreferences>(json);
-                return sparkPreferences;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<SparkPreferences>(json);
             }
             catch (Exception ex)
             {

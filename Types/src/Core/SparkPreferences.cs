@@ -176,7 +176,7 @@ namespace Core
 
                 // Unboxing with (int) needs a boxed int. A long, a double or a string throws here
                 // and is not caught. The getter reports "Integer" so the editor returns an int.
-                MaxArchivedFiles = (int)newNumberOfFiles; ;
+                MaxArchivedFiles = (int)newNumberOfFiles;
                 return true;
             }
 
@@ -245,7 +245,7 @@ namespace Core
                 if (!checkFunctions.checkNumDebugLines(newNumberOfLines, out error))
                     return false;
 
-                NumShownDebugLines = (int)newNumberOfLines; ;
+                NumShownDebugLines = (int)newNumberOfLines;
                 return true;
             }
 
@@ -320,9 +320,7 @@ namespace Core
                     // This entry gets no trailing comma, so the next property follows it directly.
                     if (a.Name == "LicenseWildcards")
                     {
-                        string l = String.Join(",", LicenseWildcards);
-                        string m = "[" + l+ "]";
-                        builder.Append(a.Name + "=" + m);
+                        builder.Append(a.Name + "=[" + String.Join(",", LicenseWildcards) + "]");
                     }
                     else
                     {
@@ -362,9 +360,7 @@ namespace Core
                     // logs as UsedDevices=[].
                     if(a.Name == "UsedDevices")
                     {
-                        string l = String.Join(",", UsedDevices);
-                        string m = "[" + l + "]";
-                        builder.Append(a.Name + "=" + m);
+                        builder.Append(a.Name + "=[" + String.Join(",", UsedDevices) + "]");
                     }
                     else
                         builder.Append(String.Format("{0}={1},", a.Name, a.GetValue(this)));
@@ -525,7 +521,7 @@ namespace Core
                 if (!checkFunctions.checkArchiveSizes(newPort, out error))
                     return false;
 
-                Port = (int)newPort; ;
+                Port = (int)newPort;
                 return true;
             }
 

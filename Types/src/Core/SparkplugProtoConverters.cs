@@ -25,10 +25,7 @@ namespace Core
 
             foreach (Types.SparkPlugMetricClass metricClass in message.metrics)
             {
-                Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
-
-                protoMetric = sparkPlugBaseMetric(metricClass.name, metricClass.datatype, metricClass.value);
-                protoPayload.Metrics.Add(protoMetric);
+                protoPayload.Metrics.Add(sparkPlugBaseMetric(metricClass.name, metricClass.datatype, metricClass.value));
             }
             // The sequence is set after the metrics are added. Order does not affect the
             // serialized field, so it can move without changing the output.
@@ -37,10 +34,7 @@ namespace Core
                 protoPayload.Seq = birthSequence;
             }
 
-            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
-            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
-
-            return serializedProtoMsg;
+            return Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
 
         }
 
@@ -48,9 +42,7 @@ namespace Core
         {
             Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
             protoPayload.Timestamp = (ulong)timestamp;
-            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
-            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
-            return serializedProtoMsg;
+            return Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
         }
 
         public static byte[] ConvertOfflineState()
@@ -63,9 +55,7 @@ namespace Core
             protoPayload.Metrics.Add(sparkPlugBaseMetric("online", (int)Types.eSparkplugDataType.BOOLEAN, false));
             protoPayload.Metrics.Add(sparkPlugBaseMetric("timestamp", (int)Types.eSparkplugDataType.DOUBLE, Helper.GetEpochTimeMsecAsDouble()));
 
-            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
-            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
-            return serializedProtoMsg;
+            return Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
 
         }
 
@@ -134,30 +124,25 @@ namespace Core
                         }
                 }
             }
-            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
-            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
-            return serializedProtoMsg;
+            return Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
         }
 
         public static byte[] sparkPlugStateMetric(long timeStamp)
         {
             Sparkplug.Protobuf.Payload.Types.Metric metric = new Sparkplug.Protobuf.Payload.Types.Metric();
             metric.Name = "state";
-            metric.Datatype = 12;//string
+            metric.Datatype = (uint)Types.eSparkplugDataType.STRING;
             metric.StringValue = "ONLINE";
             metric.Timestamp = (UInt64)timeStamp;
 
             Sparkplug.Protobuf.Payload protoPayload = new Sparkplug.Protobuf.Payload();
             protoPayload.Metrics.Add(metric);
-            //first step: serialize obj. in order to do that first set the whole message into much easier to handle object, then serialize again once converted into proto.
-            byte[] serializedProtoMsg = Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
-            return serializedProtoMsg;
+            return Google.Protobuf.MessageExtensions.ToByteArray(protoPayload);
         }
 
         public static Sparkplug.Protobuf.Payload ConvertIncommingPayload(byte[] payloadData)
         {
-            Sparkplug.Protobuf.Payload reconstPayload = Sparkplug.Protobuf.Payload.Parser.ParseFrom(payloadData);
-            return reconstPayload;
+            return Sparkplug.Protobuf.Payload.Parser.ParseFrom(payloadData);
         }
 
         /// <summary>
@@ -169,60 +154,60 @@ namespace Core
         {
             switch (metric.Datatype)
             {
-                case 0://unknown
+                case (uint)Types.eSparkplugDataType.UNKNOWN:
                     {
                         break;
                     }
-                case 2://int16
+                case (uint)Types.eSparkplugDataType.INT16:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
                     }
-                case 3://int32
+                case (uint)Types.eSparkplugDataType.INT32:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
                     }
-                case 4://int64
+                case (uint)Types.eSparkplugDataType.INT64:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT64, metric.LongValue);
                     }
-                case 5://byte
+                case (uint)Types.eSparkplugDataType.UINT8:
                     {
                         // Only the first byte of BytesValue is kept; without bytes the value is in IntValue.
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT8, metric.BytesValue.IsEmpty ? (byte)metric.IntValue : metric.BytesValue.ToByteArray()[0]);
                     }
-                case 6:
+                case (uint)Types.eSparkplugDataType.UINT16:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
                     }
-                case 7:
+                case (uint)Types.eSparkplugDataType.UINT32:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT32, metric.IntValue);
                     }
-                case 8:
+                case (uint)Types.eSparkplugDataType.UINT64:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.UINT64, metric.LongValue);
                     }
-                case 9:
+                case (uint)Types.eSparkplugDataType.FLOAT:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.FLOAT, metric.FloatValue);
                     }
-                case 10:
+                case (uint)Types.eSparkplugDataType.DOUBLE:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.DOUBLE, metric.DoubleValue);
                     }
-                case 11:
+                case (uint)Types.eSparkplugDataType.BOOLEAN:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.BOOLEAN, metric.BooleanValue);
                     }
-                case 12:
+                case (uint)Types.eSparkplugDataType.STRING:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.STRING, metric.StringValue);
                     }
-                case 16:
+                case (uint)Types.eSparkplugDataType.DATASET:
                     {
                         return new Types.SparkPlugMetricClass(metric.Name, (int)Types.eSparkplugDataType.DATASET, metric.DatasetValue);
                     }
-                case 19:
+                case (uint)Types.eSparkplugDataType.TEMPLATE:
                     {
                         List<Types.SparkPlugMetricClass> myList = new List<Types.SparkPlugMetricClass>();
                         foreach (Sparkplug.Protobuf.Payload.Types.Metric element in metric.TemplateValue.Metrics)
@@ -231,8 +216,7 @@ namespace Core
                             // are plain metrics, not further templates.
                             myList.Add((Types.SparkPlugMetricClass)sparkValue(element));
                         }
-                        Types.SparkplugTemplate myList2 = new Types.SparkplugTemplate(myList);
-                        return myList2;
+                        return new Types.SparkplugTemplate(myList);
                     }
             }
             return null;
@@ -271,10 +255,7 @@ namespace Core
 
         public static Sparkplug.Protobuf.Payload.Types.Metric ConvertToProtoMetric(Types.SparkPlugMetricClass sparkMetric)
         {
-            Sparkplug.Protobuf.Payload.Types.Metric protoMetric = new Sparkplug.Protobuf.Payload.Types.Metric();
-
-            protoMetric = sparkPlugBaseMetric(sparkMetric.name, sparkMetric.datatype, sparkMetric.value);
-            return protoMetric;
+            return sparkPlugBaseMetric(sparkMetric.name, sparkMetric.datatype, sparkMetric.value);
         }
 
         /// <summary>
@@ -301,8 +282,7 @@ namespace Core
                         protoMetric.IntValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt32 cubv = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
-                            protoMetric.IntValue = cubv;
+                            protoMetric.IntValue = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
                         }
                         break;
                     }
@@ -312,8 +292,7 @@ namespace Core
                         protoMetric.IntValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt32 cubv = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
-                            protoMetric.IntValue = cubv;
+                            protoMetric.IntValue = unchecked((UInt32)System.Convert.ToInt32(sparkDataValue));
                         }
                         break;
                     }
@@ -323,8 +302,7 @@ namespace Core
                         protoMetric.LongValue = 0;
                         if (sparkDataValue != null)
                         {
-                            UInt64 cubv = unchecked((UInt64)System.Convert.ToInt64(sparkDataValue));
-                            protoMetric.LongValue = cubv;
+                            protoMetric.LongValue = unchecked((UInt64)System.Convert.ToInt64(sparkDataValue));
                         }
                         break;
                     }
@@ -376,24 +354,24 @@ namespace Core
                 case Types.eSparkplugDataType.DATETIME:
                     {
                         protoMetric.Datatype = (uint)Types.eSparkplugDataType.DATETIME;
-                        UInt64 cubv = 0;
+                        UInt64 epochMilliseconds = 0;
                         if (sparkDataValue != null)
                         {
                             try
                             {
-                                DateTime offending = (System.DateTime)sparkDataValue;
+                                DateTime dateTime = (System.DateTime)sparkDataValue;
                                 // SpecifyKind only relabels the value as UTC and does not shift
                                 // it, so a local time is sent as if it were already UTC. If the
                                 // cast fails, 0 is sent.
-                                DateTime utced = System.DateTime.SpecifyKind(offending, System.DateTimeKind.Utc);
-                                cubv = (UInt64)(new DateTimeOffset(utced)).ToUnixTimeMilliseconds();
+                                DateTime utcDateTime = System.DateTime.SpecifyKind(dateTime, System.DateTimeKind.Utc);
+                                epochMilliseconds = (UInt64)(new DateTimeOffset(utcDateTime)).ToUnixTimeMilliseconds();
                             }
                             catch (Exception ex)
                             {
                                 System.Diagnostics.Debug.WriteLine("Tool timestamp error: " + ex.Message);
                             }
                         }
-                        protoMetric.LongValue = cubv;
+                        protoMetric.LongValue = epochMilliseconds;
                         break;
                     }
                 case Types.eSparkplugDataType.TEMPLATE:

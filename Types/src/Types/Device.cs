@@ -31,14 +31,14 @@ namespace Types
         
         // According to the Sparkplug specification, the topic namespace should be spBv1.0/group_id/message_type/node_id[/device_id]
 
-        // Srapkplug Json messages from device - plain MQTT version
+        // Sparkplug Json messages from device - plain MQTT version
         protected string _textBirthTopic;
         protected string _textDeathTopic;
         protected string _textDataTopic;
 
         public string _textControlTopic;
 
-        // Srapkplug Proto messages from device 
+        // Sparkplug Proto messages from device 
         protected string _spBirthTopic;
         protected string _spDeathTopic;
         protected string _spDataTopic;
@@ -313,13 +313,9 @@ namespace Types
 
                     if (cmds.ContainsKey(_name))
                     {
-                        bool bLegal = false;
-
                         // The registered datatype is Int32 and the wire datatype is UInt32; both
                         // are compared as long.
-                        bLegal = cmds[_name].SparkPlugMetric.datatype == (long)_dataType;
-
-                        if (bLegal)
+                        if (cmds[_name].SparkPlugMetric.datatype == (long)_dataType)
                         {
                             if (_stalled && !cmds[_name].allowedInError) { continue; }
                             if (!m_preferences.Options.EnableAutomation)

@@ -13,13 +13,13 @@ namespace Types
     public class FolderChecker
     {
         private String selectedFolder = "";
-        private List<string> validFileEndigs = new List<string>();
+        private List<string> validFileEndings = new List<string>();
         private List<string> availablePrograms = new List<string>();
 
         public FolderChecker(String _selectedFolder, List<string> _fileEndings)
         {
             this.selectedFolder = _selectedFolder;
-            this.validFileEndigs = _fileEndings;
+            this.validFileEndings = _fileEndings;
 
             if (!Directory.Exists(selectedFolder))
             {
@@ -47,7 +47,7 @@ namespace Types
 
             foreach (string file in files)
             {
-                foreach (String endingToCheck in this.validFileEndigs)
+                foreach (String endingToCheck in this.validFileEndings)
                 {
                     // Compares the last characters without regard to case, so ".prg" matches
                     // "Part1.PRG". Math.Max keeps Substring in range when an ending is longer than
@@ -79,10 +79,9 @@ namespace Types
             foreach (string program in this.availablePrograms)
             {
                 count++;
-                String _program = program;
                 // Ids start at 1: "id1", "id2" and so on. The template stays empty until
                 // ReadPrograms has found programs.
-                programs.metrics.Add(new Types.SparkPlugMetricClass("id" + count.ToString(), (int)Sparkplug.Protobuf.Payload.Types.DataType.String, _program));
+                programs.metrics.Add(new Types.SparkPlugMetricClass("id" + count.ToString(), (int)Sparkplug.Protobuf.Payload.Types.DataType.String, program));
             }
             return programs;
         }

@@ -18,17 +18,15 @@ namespace Utilities
 
         public FakeFactory()
         {
-            // The second argument is the Sparkplug data type code: 11 Boolean, 12 String, 19
-            // Template, 3 Int32, matching the value given after it.
-            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["BooleanCommand"], 11, false, eLicense.BasicMachineState, null, false, new MetricDescriptionClass("", null)));
-            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["StringCommand"], 12, "", eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
+            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["BooleanCommand"], (int)eSparkplugDataType.BOOLEAN, false, eLicense.BasicMachineState, null, false, new MetricDescriptionClass("", null)));
+            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["StringCommand"], (int)eSparkplugDataType.STRING, "", eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
             // A template metric carries nested metrics, here one string and one boolean member.
-            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["TemplateCommand"], 19, new SparkplugTemplate(new List<SparkPlugMetricClass>() { new SparkPlugMetricClass("Foo", 12, "Bar") , new SparkPlugMetricClass("Elo", 11, true) }), eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
-            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["IntegerCommand"], 3, 0, eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
-            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["BooleanProperty"], 11, false, eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
-            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["StringProperty"], 12, "HelloWorld", eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
-            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["TemplateProperty"], 19, new SparkplugTemplate(new List<SparkPlugMetricClass>() { new SparkPlugMetricClass("Foo", 12, "Bar"), new SparkPlugMetricClass("Elo", 11, true) }), eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
-            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["IntegerProperty"], 3, 0, eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
+            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["TemplateCommand"], (int)eSparkplugDataType.TEMPLATE, new SparkplugTemplate(new List<SparkPlugMetricClass>() { new SparkPlugMetricClass("Foo", (int)eSparkplugDataType.STRING, "Bar") , new SparkPlugMetricClass("Elo", (int)eSparkplugDataType.BOOLEAN, true) }), eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
+            cmdList.Add(new AppCmdMetricDescriptionClass(FakeNames.some["IntegerCommand"], (int)eSparkplugDataType.INT32, 0, eLicense.BasicMachineState, null, true, new MetricDescriptionClass("", null)));
+            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["BooleanProperty"], (int)eSparkplugDataType.BOOLEAN, false, eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
+            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["StringProperty"], (int)eSparkplugDataType.STRING, "HelloWorld", eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
+            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["TemplateProperty"], (int)eSparkplugDataType.TEMPLATE, new SparkplugTemplate(new List<SparkPlugMetricClass>() { new SparkPlugMetricClass("Foo", (int)eSparkplugDataType.STRING, "Bar"), new SparkPlugMetricClass("Elo", (int)eSparkplugDataType.BOOLEAN, true) }), eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
+            propertyList.Add(new AppPropertyMetricDescriptionClass(FakeNames.some["IntegerProperty"], (int)eSparkplugDataType.INT32, 0, eLicense.BasicMachineState, null, new MetricDescriptionClass("", null)));
         }
 
         /// <summary>
