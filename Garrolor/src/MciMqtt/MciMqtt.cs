@@ -121,7 +121,7 @@ namespace MciMqtt
 						int dataType = int.Parse(message["datatype"].ToString());
 						JToken valueArray = message["value"];
 						object value = valueArray.ToObject<object>();
-						if(dataType == 19)
+						if(dataType == (int)MCIDataType.MciTemplate)
 						{
 							MciOpcTemplateMetric metric = new MciOpcTemplateMetric();
 							metric.Name = currentMetricName;
@@ -180,7 +180,7 @@ namespace MciMqtt
 							string currentMetricName = names[1];
 							int dataType = int.Parse(message["datatype"].ToString());
 							JToken valueArray = message["value"];
-							if(dataType == 19)
+							if(dataType == (int)MCIDataType.MciTemplate)
 							{
 								JToken metrics = valueArray["metrics"];
 								foreach (JToken t in metrics)

@@ -14,26 +14,26 @@ namespace Garrolor.MCI
     internal static class AddOpcItems
     {
         /// <summary>
-        /// Keys are integer data type codes; both 1 and 2 widen to Int16, 5 and 6 to UInt16, and 12
-        /// and 14 both map to String. A code not listed here makes the lookup in CreateNode throw
-        /// KeyNotFoundException.
+        /// Keys are integer data type codes; both Int8 and Int16 widen to Int16, UInt8 and UInt16 to
+        /// UInt16, and String and Text both map to String. A code not listed here makes the lookup
+        /// in CreateNode throw KeyNotFoundException.
         /// </summary>
         private static Dictionary<int, NodeId> MciOpcDataTypeConversion = new Dictionary<int, NodeId>()
             {
-                            { 1, Opc.Ua.DataTypeIds.Int16 },
-                            { 2, Opc.Ua.DataTypeIds.Int16 },
-                            { 3, Opc.Ua.DataTypeIds.Int32 },
-                            { 4, Opc.Ua.DataTypeIds.Int64 },
-                            { 5, Opc.Ua.DataTypeIds.UInt16 },
-                            { 6, Opc.Ua.DataTypeIds.UInt16 },
-                            { 7, Opc.Ua.DataTypeIds.UInt32 },
-                            { 8, Opc.Ua.DataTypeIds.UInt64 },
-                            { 9, Opc.Ua.DataTypeIds.Float },
-                            { 10, Opc.Ua.DataTypeIds.Double },
-                            { 11, Opc.Ua.DataTypeIds.Boolean },
-                            { 12, Opc.Ua.DataTypeIds.String },
-                            { 13, Opc.Ua.DataTypeIds.DateTime },
-                            { 14, Opc.Ua.DataTypeIds.String }
+                            { (int)MCIDataType.Int8, Opc.Ua.DataTypeIds.Int16 },
+                            { (int)MCIDataType.Int16, Opc.Ua.DataTypeIds.Int16 },
+                            { (int)MCIDataType.Int32, Opc.Ua.DataTypeIds.Int32 },
+                            { (int)MCIDataType.Int64, Opc.Ua.DataTypeIds.Int64 },
+                            { (int)MCIDataType.UInt8, Opc.Ua.DataTypeIds.UInt16 },
+                            { (int)MCIDataType.UInt16, Opc.Ua.DataTypeIds.UInt16 },
+                            { (int)MCIDataType.UInt32, Opc.Ua.DataTypeIds.UInt32 },
+                            { (int)MCIDataType.UInt64, Opc.Ua.DataTypeIds.UInt64 },
+                            { (int)MCIDataType.Float, Opc.Ua.DataTypeIds.Float },
+                            { (int)MCIDataType.Double, Opc.Ua.DataTypeIds.Double },
+                            { (int)MCIDataType.Boolean, Opc.Ua.DataTypeIds.Boolean },
+                            { (int)MCIDataType.String, Opc.Ua.DataTypeIds.String },
+                            { (int)MCIDataType.DateTime, Opc.Ua.DataTypeIds.DateTime },
+                            { (int)MCIDataType.Text, Opc.Ua.DataTypeIds.String }
              };
 
         /// <summary>
@@ -43,14 +43,14 @@ namespace Garrolor.MCI
         /// </summary>
         internal static BaseObjectState CreateNode(MciOpcNodeManager nodeManager, IList<IReference> references, string parentName, List<OpcNodeFrameworkItem> nodeList)
         {
-            // Despite its name this is the namespace index, shared by every node created here.
-            ushort nodeId = nodeManager.NamespaceIndex;
+            // The namespace index, shared by every node created here.
+            ushort namespaceIndex = nodeManager.NamespaceIndex;
 
             // create the object.
             var machine = new BaseObjectState(null)
             {
-                NodeId = new NodeId("Node", nodeId),
-                BrowseName = new QualifiedName("Node", nodeId),
+                NodeId = new NodeId("Node", namespaceIndex),
+                BrowseName = new QualifiedName("Node", namespaceIndex),
                 DisplayName = "Node",
                 TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType
             };
@@ -63,25 +63,25 @@ namespace Garrolor.MCI
 
             // The fixed ids "Node" and "Properties" mean only one such tree can exist per
             // namespace.
-            BaseObjectState VariableGroup = new BaseObjectState(null)
+            BaseObjectState variableGroup = new BaseObjectState(null)
             {
-                NodeId = new NodeId("Properties", nodeId),
-                BrowseName = new QualifiedName("Properties", nodeId),
+                NodeId = new NodeId("Properties", namespaceIndex),
+                BrowseName = new QualifiedName("Properties", namespaceIndex),
                 DisplayName = "Properties",
                 TypeDefinitionId = Opc.Ua.ObjectTypeIds.BaseObjectType
             };
 
-            machine.AddChild(VariableGroup);
+            machine.AddChild(variableGroup);
 
             //they are necessary to populate an address space
             foreach (var node in nodeList)
             {
 
                 // Every property is scalar, even when the initial value is an array.
-                PropertyState node1 = new PropertyState(VariableGroup)
+                PropertyState property = new PropertyState(variableGroup)
                 {
-                    NodeId = new NodeId(node.Id, nodeId),
-                    BrowseName = new QualifiedName(node.Id, nodeId),
+                    NodeId = new NodeId(node.Id, namespaceIndex),
+                    BrowseName = new QualifiedName(node.Id, namespaceIndex),
                     DisplayName = node.Id,
                     TypeDefinitionId = VariableTypeIds.PropertyType,
                     ReferenceTypeId = Opc.Ua.ReferenceTypeIds.HasProperty,
@@ -92,7 +92,7 @@ namespace Garrolor.MCI
 
 
                 // An empty nodeList leaves "Properties" with no children.
-                VariableGroup.AddChild(node1);
+                variableGroup.AddChild(property);
             }
 
             // The reference from the Objects folder was only added to the caller's list, so the
