@@ -110,7 +110,7 @@ namespace MciOpcServerCore
         private static object Parse(string text, NodeId dataType)
         {
             object value = text.StartsWith("[") ? JToken.Parse(text) : text;
-            return dataType?.Identifier is uint type ? MciOpcConverters.ConvertDataValue(value, type, -1) : value;
+            return dataType?.Identifier is uint type ? MciOpcConverters.ConvertDataValue(value, type, ValueRanks.Scalar) : value;
         }
 
         private static void Browse(MciOpcNodeManager nodeManager, NodeState node, int depth)
